@@ -1,0 +1,21 @@
+namespace NovelAdmin.Properties
+{
+	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "9.0.0.0")]
+	internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase
+	{
+		private static Settings defaultInstance;
+
+		public static Settings Default
+		{
+			get
+			{
+				return defaultInstance;
+			}
+		}
+
+		static Settings()
+		{
+			defaultInstance = (Settings)global::System.Configuration.SettingsBase.Synchronized(new Settings());
+		}
+	}
+}
