@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
 
 namespace NovelSpider.Local.Torrivel
 {
-    public class LocalProvider : ILocalProvider
+    public partial class LocalProvider : ILocalProvider
     {
         /// <summary>
         /// 索引方式写入数据

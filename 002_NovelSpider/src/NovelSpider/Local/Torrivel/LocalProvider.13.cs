@@ -124,7 +124,7 @@ namespace NovelSpider.Local.Torrivel
                     string bkName = item.Split('^')[2];
 
                     string njTemp1 = njTemp;
-                    string url = Configs.BaseConfig.InternalLinkUrl.Replace("{$pinyin}", bkId.ToString()).Replace("{$pinyinsan}", bkId.Substring(0, 3).ToString()).Replace("{@noveldetailid}", cId.ToString()).Replace("{@nid}", Convert.ToInt32(int.Parse(cId) / 1000).ToString()); ;
+                    string url = Configs.BaseConfig.InternalLinkUrl.Replace("{$pinyin}", bkId.ToString()).Replace("{$pinyinsan}", bkId.Substring(0, Math.Min(3, bkId.Length)).ToString()).Replace("{@noveldetailid}", cId.ToString()).Replace("{@nid}", Convert.ToInt32(int.Parse(cId) / 1000).ToString()); ;
                     string title = bkName.ToString();
                     string imgurl = "/files/article/image/" + Convert.ToInt32(int.Parse(cId) / 1000) + "/" + cId.ToString() + "/" + cId.ToString() + "s.jpg";
                     njTemp = njTemp1 + njRow.Replace("{bookviewurl}", url).Replace("{bookname}", title).Replace("{bookFm}", imgurl);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
-using NovelSpider.Config.Configs;
+using static NovelSpider.Config.Configs;
 using NovelSpider.Entity;
 using NovelSpider.Common;
 
@@ -151,7 +151,7 @@ namespace NovelSpider.Local.Torrivel
             // Bracketed parts and ".txt" are removed before conversion, and the remaining brackets
             // and characters that are invalid in file names are stripped after it. A null
             // ChapterName throws here, because Regex.Replace rejects null input.
-            string text = TextUtilities.TextConverter.iHpse1X1S(Regex.Replace(chapterInfo.ChapterName, "\\(.*?\\)|\\[.*?\\]|（.*?）|(.txt)", "")).Replace("?", "").Replace("[", "").Replace("]", "").Replace("【", "")
+            string text = TextConversion.TextConverter.ConvertChineseNumerals(Regex.Replace(chapterInfo.ChapterName, "\\(.*?\\)|\\[.*?\\]|（.*?）|(.txt)", "")).Replace("?", "").Replace("[", "").Replace("]", "").Replace("【", "")
                 .Replace("】", "")
                 .Replace("(", "")
                 .Replace(")", "")

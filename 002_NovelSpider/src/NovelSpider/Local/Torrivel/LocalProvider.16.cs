@@ -1,5 +1,5 @@
 using NovelSpider.Config;
-using NovelSpider.Config.Configs;
+using static NovelSpider.Config.Configs;
 using NovelSpider.Entity;
 using MySql.Data.MySqlClient;
 using System;

@@ -4,7 +4,6 @@ using NovelSpider.Common;
 using NovelSpider.Config;
 using NovelSpider.Entity;
 using NovelSpider.Local;
-using PanGu.Dict;
 using System;
 using System.Data;
 using System.IO;
@@ -92,7 +91,7 @@ namespace NovelSpider.Local.Torrivel
                     {
                         text4 = Configs.BaseConfig.TuijianTemplates;
                     }
-                    text = str6 + text4.Replace("{#INCLUDE_URL}", Configs.BaseConfig.InternalLinkUrl.Replace("{#s_VID}", text3.ToString()).Replace("{#s_NID}", text3.Substring(0, 3).ToString()).Replace("{#es_vid}", str4.ToString()).Replace("{#s_CID}", System.Convert.ToInt32(int.Parse(str4) / 1000).ToString())).Replace("{#CHAPTER_NAME}", str5.ToString());
+                    text = str6 + text4.Replace("{#INCLUDE_URL}", Configs.BaseConfig.InternalLinkUrl.Replace("{#s_VID}", text3.ToString()).Replace("{#s_NID}", text3.Substring(0, Math.Min(3, text3.Length)).ToString()).Replace("{#es_vid}", str4.ToString()).Replace("{#s_CID}", System.Convert.ToInt32(int.Parse(str4) / 1000).ToString())).Replace("{#CHAPTER_NAME}", str5.ToString());
                 }
                 nextText = nextText.Replace("{#Template_Link}", text);
             }

@@ -9,7 +9,7 @@ using MySql.Data.MySqlClient;
 using NovelSpider.Common;
 using NovelSpider.Entity;
 using NovelSpider.Config;
-using NovelSpider.Config.Configs;
+using static NovelSpider.Config.Configs;
 using NovelSpider.Local;
 using System.Data.Common;
 
@@ -96,7 +96,7 @@ namespace NovelSpider.Local.Torrivel
                         string lj_novelId = lj.Split('^')[0];
                         string lj_chapterId = lj.Split('^')[1];
                         string lj_chapterName = lj.Split('^')[2];
-                        linktemp += (string.IsNullOrWhiteSpace(BaseConfig.TuijianTemplates) ? "<dt>[<a href='" + "{$siteurl}" + "/" + "{$html}" + "'>" + "{$chapterName}" + "</a>]</dt>" : BaseConfig.TuijianTemplates).Replace("{$html}", BaseConfig.InternalLinkUrl.Replace("{$novelId}", lj_novelId.ToString()).Replace("{$subNovelId}", lj_novelId.Substring(0, 3).ToString()).Replace("{$chapterId}", lj_chapterId.ToString()).Replace("{$fileDir}", Convert.ToInt32(int.Parse(lj_chapterId) / 1000).ToString()))
+                        linktemp += (string.IsNullOrWhiteSpace(BaseConfig.TuijianTemplates) ? "<dt>[<a href='" + "{$siteurl}" + "/" + "{$html}" + "'>" + "{$chapterName}" + "</a>]</dt>" : BaseConfig.TuijianTemplates).Replace("{$html}", BaseConfig.InternalLinkUrl.Replace("{$novelId}", lj_novelId.ToString()).Replace("{$subNovelId}", lj_novelId.Substring(0, Math.Min(3, lj_novelId.Length)).ToString()).Replace("{$chapterId}", lj_chapterId.ToString()).Replace("{$fileDir}", Convert.ToInt32(int.Parse(lj_chapterId) / 1000).ToString()))
                             .Replace("{$chapterName}", lj_chapterName.ToString());
                     }
                     ContentsTemplets = ContentsTemplets.Replace("{$neareast}", linktemp);

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Data;
 using MySql.Data.MySqlClient;
 using NovelSpider.Config;
-using NovelSpider.Config.Configs;
+using static NovelSpider.Config.Configs;
 using NovelSpider.Entity;
 using System.Text.RegularExpressions;
 using NovelSpider.Common;

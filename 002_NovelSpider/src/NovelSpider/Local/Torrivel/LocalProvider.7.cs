@@ -9,7 +9,7 @@ using NovelSpider.Entity;
 
 namespace NovelSpider.Local.Torrivel
 {
-    public class LocalProvider : ILocalProvider
+    public partial class LocalProvider : ILocalProvider
     {
 
         private static string EscapeSql(string value)

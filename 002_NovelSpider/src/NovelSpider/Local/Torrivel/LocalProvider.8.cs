@@ -8,7 +8,7 @@ using System.Data;
 
 namespace NovelSpider.Local.Torrivel
 {
-    public class LocalProvider : ILocalProvider
+    public partial class LocalProvider : ILocalProvider
     {
         /// <summary>
         /// Returns up to 2×intLinjuNum entries, the popular ones first and then the recent ones. A
@@ -33,14 +33,13 @@ namespace NovelSpider.Local.Torrivel
                 string item = "";
                 string text3 = "";
                 // The sort id prefix is filled only in "num" mode. In any other mode each entry
-                // starts with a bare dot, as in ".putid.writer".
+                // starts with a bare "^", as in "^putid^book_name".
                 if (Configs.BaseConfig.NumOrPinyin == "num")
                 {
                     text3 = mySqlDataReader[0].ToString();
                 }
-                // Each entry is "sortid.putid.writer". The book_name column is selected but never
-                // used.
-                item = text3 + "." + mySqlDataReader[1].ToString() + "." + mySqlDataReader[2].ToString();
+                // Each entry is "sortid^putid^book_name", split on "^" by the chapter builders.
+                item = text3 + "^" + mySqlDataReader[1].ToString() + "^" + mySqlDataReader[3].ToString();
                 arrayList.Add(item);
             }
             mySqlDataReader.Close();
@@ -52,7 +51,7 @@ namespace NovelSpider.Local.Torrivel
                 {
                     text4 = mySqlDataReader2[0].ToString();
                 }
-                item2 = text4 + "." + mySqlDataReader2[1].ToString() + "." + mySqlDataReader2[2].ToString();
+                item2 = text4 + "^" + mySqlDataReader2[1].ToString() + "^" + mySqlDataReader2[3].ToString();
                 arrayList2.Add(item2);
             }
             mySqlDataReader2.Close();
@@ -183,7 +182,7 @@ namespace NovelSpider.Local.Torrivel
                 {
                     text2 = mySqlDataReader[0].ToString();
                 }
-                item = text2 + "." + mySqlDataReader[1].ToString() + "." + mySqlDataReader[2].ToString();
+                item = text2 + "^" + mySqlDataReader[1].ToString() + "^" + mySqlDataReader[3].ToString();
                 arrayList.Add(item);
             }
             mySqlDataReader.Close();

@@ -1,4 +1,3 @@
-using ChnCharInfo;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using NovelSpider.Common;
