@@ -98,20 +98,20 @@ namespace NovelSpider.Local.Torrivel
                 {
                     // The stored size is twice the character count, counted before typesetting:
                     // 3000 characters store 6000.
-                    str = "INSERT INTO dc_" + dd + " (dcurl,dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dctype,progress,switchable,downloadable,selecttext,dcintro,keepgoing,strongpush) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,1,0,8,0,0)";
+                    str = "INSERT INTO dc_" + dd + " (dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dcurl,dctype,progress,switchable,downloadable,selecttext,dcintro,keepgoing,strongpush) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,1,0,8,0,0)";
                 }
                 else
                 {
-                    str = "INSERT INTO dc_" + dd + " (dcurl,dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dctype,progress,downloadable,selecttext,dcintro,keepgoing,strongpush) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,0,8,0,0)";
+                    str = "INSERT INTO dc_" + dd + " (dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dcurl,dctype,progress,downloadable,selecttext,dcintro,keepgoing,strongpush) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,0,8,0,0)";
                 }
             }
             else if (double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4)
             {
-                str = "INSERT INTO dc_" + dd + " (dcurl,dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dctype,progress,switchable,downloadable,selecttext,dcintro) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,1,0,8)";
+                str = "INSERT INTO dc_" + dd + " (dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dcurl,dctype,progress,switchable,downloadable,selecttext,dcintro) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,1,0,8)";
             }
             else
             {
-                str = "INSERT INTO dc_" + dd + " (dcurl,dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dctype,progress,downloadable,selecttext,dcintro) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,0,8)";
+                str = "INSERT INTO dc_" + dd + " (dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dcurl,dctype,progress,downloadable,selecttext,dcintro) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,0,8)";
             }
 
             MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, str,
@@ -119,9 +119,10 @@ namespace NovelSpider.Local.Torrivel
                 new MySqlParameter("@chaptername", novelInfo.LastChapter.ChapterName ?? ""));
 
             //获取正文在CMS中的ID
-            str = "SELECT dcid FROM dc_" + dd + " WHERE dcbookname = " + novelInfo.PutID + " ORDER BY dcaddtime DESC LIMIT 1";
-            // The new chapter's ID is taken as the newest row for this book by dcaddtime. This
-            // relies on no later row for the book being added in between.
+            str = "SELECT dcid FROM dc_" + dd + " WHERE dcbookname = " + novelInfo.PutID + " ORDER BY dcaddtime DESC, dcid DESC LIMIT 1";
+            // The new chapter's ID is taken as the newest row for this book by dcaddtime, then by
+            // dcid, because the volume row inserted in the same second has the same dcaddtime.
+            // This relies on no later row for the book being added in between.
             object o = MySqlHelper.ExecuteScalar(MySqlHelper.ConnectionString, CommandType.Text, str);
             if (o == DBNull.Value)
             {

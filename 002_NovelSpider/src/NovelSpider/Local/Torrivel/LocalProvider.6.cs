@@ -72,8 +72,8 @@ namespace NovelSpider.Local.Torrivel
                 int id = cId / 1000;
                 // The html path comes from the NumOrPinyinDir template, with its placeholders
                 // swapped for cId / 1000, cId and the two pinyin fields. The file name is the
-                // chapter id plus the configured urlname suffix.
-                string htmlPath = Config.HtmlDir + "\\" + BaseConfig.NumOrPinyinDir.Replace(@"\[#subdir]", id.ToString()).Replace(@"\[#id]", cId.ToString()).Replace(@"\[#pinyin3]", novelInfo.PinYinSan.ToString()).Replace(@"\[#pinyin]", novelInfo.PinYin.ToString()) + @"\" + sId.ToString() + Config.JieqiArticleConfigs[@"""urlname"""].ToString();
+                // chapter id plus the configured htmlfile suffix, as WriteChapter names the page.
+                string htmlPath = Config.HtmlDir + "\\" + BaseConfig.NumOrPinyinDir.Replace("{@nid}", id.ToString()).Replace("{@noveldetailid}", cId.ToString()).Replace("{$pinyinsan}", novelInfo.PinYinSan.ToString()).Replace("{$pinyin}", novelInfo.PinYin.ToString()) + @"\" + sId.ToString() + Config.JieqiArticleConfigs["htmlfile"].ToString();
 
                 if (File.Exists(htmlPath))
                 {
@@ -256,7 +256,7 @@ namespace NovelSpider.Local.Torrivel
             int pid = id / 1000;
             // Only the subdir and id placeholders are replaced here, so the result is the novel's
             // whole html directory, not a single page.
-            string htmlPath = Config.HtmlDir + "\\" + BaseConfig.NumOrPinyinDir.Replace(@"\[#subdir]", pid.ToString()).Replace(@"\[#id]", id.ToString());
+            string htmlPath = Config.HtmlDir + "\\" + BaseConfig.NumOrPinyinDir.Replace("{@nid}", pid.ToString()).Replace("{@noveldetailid}", id.ToString());
             if (Directory.Exists(htmlPath))
             {
                 Directory.Delete(htmlPath, true);

@@ -34,7 +34,7 @@ namespace NovelSpider.Local.Torrivel
             float chapterPartDirIDFload = (chapterPartDirID / 10000);
             string chapterPartDirIDInt = Math.Ceiling(chapterPartDirIDFload).ToString();
 
-            string strChapterCountSql = "select count(id) from v9_books_data_" + chapterPartDirIDInt + " where bookid=" + novelInfo.PutID.ToString();
+            string strChapterCountSql = "select count(chapterid) from v9_books_" + chapterPartDirIDInt + " where bookid=" + novelInfo.PutID.ToString();
 
             object idObj = MySqlHelper.ExecuteScalar(MySqlHelper.ConnectionString, CommandType.Text, strChapterCountSql, null);
             if (idObj != DBNull.Value)
