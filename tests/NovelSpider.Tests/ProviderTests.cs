@@ -119,5 +119,106 @@ namespace NovelSpider.Tests
             Assert.Equal(chapter.PutID, Site.Scalar("select dccontentid from dc_books where bookid=5"));
             Assert.Equal("第一卷", Site.Scalar("select dcvolume from dc_books where bookid=5"));
         }
+
+        private static ILocalProvider ChapterTable()
+        {
+            ILocalProvider provider = Site.Fresh();
+            Site.Exec("insert into chapter1 (putid,novelid,siteid,chaptername,status,chapterallsize,size,url,postdate,intotime) values " +
+                "(1,5,1,'第一卷',1,0,0,'',0,0),(2,5,2,'第1章',0,10,5,'u2',1700000000,1700000100),(3,5,3,'第2章',0,20,6,'u3',1700000000,1700000100),(4,5,4,'第二卷',1,0,0,'',0,0),(5,5,5,'第3章',0,30,7,'u5',1700000000,1700000100)");
+            Site.Exec("insert into novels (putid) values (5)");
+            foreach (int id in new[] { 2, 3, 5 })
+            {
+                Directory.CreateDirectory(Path.Combine(Site.BaseDir, "site/txt/0/5"));
+                File.WriteAllText(Path.Combine(Site.BaseDir, "site/txt/0/5/" + id + ".txt"), "正文" + id);
+            }
+            return provider;
+        }
+
+        [Fact]
+        public void ReadChapters_ListInfoAndText()
+        {
+            ILocalProvider provider = ChapterTable();
+            ChapterInfo[] list = provider.GetChapterList(5);
+            Assert.Equal(new[] { 2, 3, 5 }, Array.ConvertAll(list, c => c.PutID));
+            Assert.Equal(new[] { "第一卷", "第一卷", "第二卷" }, Array.ConvertAll(list, c => c.VolumeName));
+            Assert.Equal(20, list[1].Size);
+            ChapterInfo chapter = provider.GetChapterInfo(5, 3);
+            Assert.Equal("第2章", chapter.ChapterName);
+            Assert.Equal("正文3", chapter.ChapterText);
+            Assert.Equal(FormatTime(1700000000), chapter.LastTime);
+            NovelInfo novel = new NovelInfo { PutID = 5 };
+            novel.LastChapter.PutID = 5;
+            Assert.Equal("正文5", provider.GetChapterInfo(novel).LastChapter.ChapterText);
+            Assert.Equal("正文5", provider.GetChapterText(novel, false));
+            novel.LastChapter.ChapterText = "\u3000\u3000第一段\r\n(本章完)第二段";
+            Assert.Equal("&nbsp;&nbsp;第一段第二段", provider.GetChapterText(novel, true));
+            Assert.Equal("", provider.GetChapterInfo(5, 9).ChapterText ?? "");
+        }
+
+        private static DateTime FormatTime(long seconds)
+        {
+            return NovelSpider.Common.FormatText.GetTime(seconds);
+        }
+
+        [Fact]
+        public void GetVolumeNameList_KeepsOnlyVolumeRows()
+        {
+            ILocalProvider provider = Site.Fresh();
+            Site.Exec("insert into chapter1 (putid,chapid,chapname,totaltime) values (7,1,' 第一卷 ',1700000000),(8,2,'第1章',0)");
+            ChapterInfo volume = Assert.Single(provider.GetVolumeNameList(7));
+            Assert.Equal("第一卷", volume.ChapterName);
+            Assert.Empty(provider.GetVolumeNameList(8));
+        }
+
+        [Fact]
+        public void DeleteChapter_RemovesRowFilesAndRebuildsLastChapter()
+        {
+            ILocalProvider provider = ChapterTable();
+            NovelInfo novel = new NovelInfo { PutID = 5, PinYin = "", PinYinSan = "" };
+            string page = Path.Combine(Site.BaseDir, "site/html/0/5/5.html");
+            Directory.CreateDirectory(Path.GetDirectoryName(page));
+            File.WriteAllText(page, "");
+            provider.DeleteChapter(novel, 5, 5, true, false);
+            Assert.False(File.Exists(page));
+            Assert.Null(Site.File("site/txt/0/5/5.txt"));
+            Assert.Equal(0L, Site.Scalar("select count(*) from chapter1 where putid=5"));
+            Assert.Equal("第二卷", Site.Scalar("select lastchapter from novels where putid=5"));
+            Assert.Equal(4, Site.Scalar("select chapters from novels where putid=5"));
+            provider.DeleteChapter(novel, 5, 3, false, false);
+            Assert.Equal(0L, Site.Scalar("select count(*) from chapter1 where putid=3"));
+            Assert.NotNull(Site.File("site/txt/0/5/3.txt"));
+        }
+
+        [Fact]
+        public void DeteleNovel_RemovesRowsAndFolders()
+        {
+            ILocalProvider provider = ChapterTable();
+            Site.Exec("insert into articlerss (articleid) values (5)");
+            Directory.CreateDirectory(Path.Combine(Site.BaseDir, "site/html/0/5"));
+            Directory.CreateDirectory(Path.Combine(Site.BaseDir, "site/image/0/5"));
+            provider.DeteleNovel(5);
+            Assert.Equal(0L, Site.Scalar("select count(*) from chapter1 where novelid=5"));
+            Assert.Equal(0L, Site.Scalar("select count(*) from novels"));
+            Assert.Equal(0L, Site.Scalar("select count(*) from articlerss"));
+            foreach (string dir in new[] { "html", "image", "txt" })
+            {
+                Assert.False(Directory.Exists(Path.Combine(Site.BaseDir, "site/" + dir + "/0/5")), dir);
+            }
+        }
+
+        [Fact]
+        public void NeighbourAndRecommendLists()
+        {
+            ILocalProvider provider = Site.Fresh();
+            Site.Exec("insert into bookinfo (putid,bigsortid,writer,book_name,bookintro,hasdel,FWNum,LastPubTimeNum,totaltime,collectnum) values " +
+                "(5,2,'天蚕','斗破','简介',0,9,9,'2020-1-1',0),(6,2,'忘语','凡人','简介',0,5,1,'2020-1-1',60),(7,2,'辰东','完美','',0,3,8,'2016-1-1',0),(8,3,'某','别类','简介',0,9,9,'2020-1-1',0)");
+            NovelInfo novel = new NovelInfo { PutID = 5, LagerSortID = 2 };
+            Assert.Equal(new[] { "2^6^凡人", "2^7^完美", "2^6^凡人" }, provider.GetNovelLj(novel, 2));
+            Assert.Equal(new[] { "2^6^凡人" }, provider.GetNovelTj(novel, 5));
+            Configs.BaseConfig.TuijianType = "hot";
+            Assert.Equal(new[] { "2^6^凡人" }, provider.GetNovelTj(novel, 5));
+            Configs.BaseConfig.NumOrPinyin = "pinyin";
+            Assert.Equal(new[] { "^6^凡人" }, provider.GetNovelTj(novel, 5));
+        }
     }
 }
