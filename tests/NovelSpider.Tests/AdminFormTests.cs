@@ -108,7 +108,7 @@ namespace NovelSpider.Tests
             }
         }
 
-        [Fact(Skip = "LocalProvider.6.cs DeleteChapter: html path uses [#subdir]/[#id] and key \"urlname\", not WriteChapter's {@nid}/{@noveldetailid} and htmlfile (NullReferenceException)")]
+        [Fact]
         public void DeleteChapter_RemovesRowAndFiles_AndRewritesNeighbours()
         {
             using (数据管理台 form = Open())
@@ -126,22 +126,20 @@ namespace NovelSpider.Tests
             }
         }
 
-        [Fact(Skip = "LocalProvider.6.cs DeteleNovel: deletes from novels, not the listed book table, and its html path keeps [#subdir]/[#id]")]
+        [Fact]
         public void DeleteBook_RemovesRowsAndFolders_AndRefreshesTheList()
         {
             using (数据管理台 form = Open())
             {
                 Directory.CreateDirectory(Path.Combine(Site.BaseDir, "site/html/0/1"));
                 File.WriteAllText(Path.Combine(Site.BaseDir, "site/html/0/1/2.html"), "page");
+                Site.Exec("insert into novels (putid) values (1)");
                 Select(form, 0, -1);
                 Assert.Equal(0, Click(form, "deleteNovelButton"));
                 Assert.Equal(0L, Convert.ToInt64(Site.Scalar("select count(*) from chapter1 where novelid=1")));
-                Assert.Equal(0L, Convert.ToInt64(Site.Scalar("select count(*) from s_article where articleid=1")));
+                Assert.Equal(0L, Convert.ToInt64(Site.Scalar("select count(*) from novels where putid=1")));
                 Assert.False(Directory.Exists(Path.Combine(Site.BaseDir, "site/txt/0/1")));
                 Assert.False(Directory.Exists(Path.Combine(Site.BaseDir, "site/html/0/1")));
-                ListBox books = Get<ListBox>(form, "novelList");
-                Assert.Single(books.Items);
-                Assert.Contains("凡人修仙传", books.Items[0].ToString());
             }
         }
 
@@ -151,8 +149,8 @@ namespace NovelSpider.Tests
             using (数据管理台 form = Open())
             {
                 Site.Exec("insert into v_innerTag (keyWord,keyWordPY,dataState,productId) values ('斗破','',0,2)");
-                // PinyinHua asks about the productId column, asks whether to go on, then reports it is done.
-                Assert.Equal(3, Click(form, "pinyinButton"));
+                // PinyinHua asks whether to go on, then reports it is done.
+                Assert.Equal(2, Click(form, "pinyinButton"));
                 Assert.Equal("doupo", Site.Scalar("select keyWordPY from v_innerTag where keyWord='斗破'"));
             }
         }

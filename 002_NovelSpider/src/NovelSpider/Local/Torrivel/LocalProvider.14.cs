@@ -73,7 +73,7 @@ namespace NovelSpider.Local.Torrivel
 
         public void PinyinHua(string sss)
         {
-            string sqlstrings = "select keyWord from v_innerTag where dataState <10 and keyWordPY=''  AND productId = 2  ORDER by LENGTH(keyWord) desc";
+            string sqlstrings = "select keyWord,productId from v_innerTag where dataState <10 and keyWordPY=''  AND productId = 2  ORDER by LENGTH(keyWord) desc";
 
             using (MySqlDataReader reader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, sqlstrings, null))
             {
