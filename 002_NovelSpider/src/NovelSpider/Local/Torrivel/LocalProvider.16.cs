@@ -75,7 +75,7 @@ namespace NovelSpider.Local.Torrivel
 
 		/// <summary>
 		/// Returns two values: [0] is the id of the row at position int_1, or 0 if none; [1] is the
-		/// result of the second lookup, or -1.
+		/// id of this book's row at position int_0 before the move, or -1.
 		/// </summary>
 		public int[] UpdateChapterOrder(NovelInfo novelInfo_0, int int_0, int int_1)
 		{
@@ -95,7 +95,7 @@ namespace NovelSpider.Local.Torrivel
 				array[0] = 0;
 			}
 			mySqlDataReader.Close();
-			string strSql = "SELECT [id] FROM [dxb_children_" + num + "] WHERE [xh]=" + array[0] + " AND [sID]='" + novelInfo_0.PutID + "'";
+			string strSql = "SELECT [id] FROM [dxb_children_" + num + "] WHERE [xh]=" + int_0 + " AND [sID]='" + novelInfo_0.PutID + "'";
 			object obj = MySqlHelper.ExecuteScalar(MySqlHelper.ConnectionString, CommandType.Text, strSql, null);
 			if (obj != DBNull.Value)
 			{
@@ -168,7 +168,7 @@ namespace NovelSpider.Local.Torrivel
 				{
 					Directory.CreateDirectory(text);
 				}
-				novelInfo_0.Cover.Save(text + "\\" + novelInfo_0.PutID + ".jpg", ImageFormat.Jpeg);
+				novelInfo_0.Cover.Save(Path.GetFullPath(text + "\\" + novelInfo_0.PutID + ".jpg"), ImageFormat.Jpeg);
 				novelInfo_0.Cover.Dispose();
 				num = 1;
 			}
