@@ -56,7 +56,9 @@ CREATE TABLE chapter1 (
   intotime INT NOT NULL DEFAULT 0,
   chapid INT NOT NULL DEFAULT 0,
   chapname VARCHAR(100) NOT NULL DEFAULT '',
-  totaltime INT NOT NULL DEFAULT 0
+  totaltime INT NOT NULL DEFAULT 0,
+  chapterId INT NOT NULL DEFAULT 0,
+  chapterorder INT NOT NULL DEFAULT 0
 ) DEFAULT CHARSET=utf8mb4;
 
 CREATE TABLE chapter_1 (

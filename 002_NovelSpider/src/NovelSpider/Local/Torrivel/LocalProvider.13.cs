@@ -30,7 +30,7 @@ namespace NovelSpider.Local.Torrivel
             int PrevId = 0, NextId = 0;
             string PrevTitle = "", NextTitle = "", ChapterContent, timeFormat = "";
             int chapterId = 0;
-            long NovelPutId = n.PutID; float p = (float)NovelPutId / 10000; string dirName = Math.Ceiling(p).ToString();
+            long NovelPutId = n.PutID; string dirName = NovelPutId.ToString();
             bool isWapGen = Configs.BaseConfig.IsEnableWapGen;
             string sql = double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4 ? ("select id,title,chaptershowtitle,chaptersize,postdate,isvip from jieqi_article_chapter where articleid=" + dirName + " and chapterorder=" + c.PutID + " order by chapterid asc limit 1") : ("select id,title,chaptershowtitle,chaptersize,postdate from jieqi_article_chapter where articleid=" + dirName + " and chapterorder=" + c.PutID + " order by chapterid asc limit 1");
             using (MySqlDataReader nextReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, sql, null))
@@ -114,7 +114,7 @@ namespace NovelSpider.Local.Torrivel
                     n.novelLj = GetNovelLj(n, Configs.BaseConfig.ChapterNeighbor);
                 }
                 string njTemp = "";
-                string njRow = "<a href=\"{url}\">{title}</a>&nbsp;&nbsp;&nbsp;";
+                string njRow = "<a href=\"{bookviewurl}\">{bookname}</a>&nbsp;&nbsp;&nbsp;";
                 if (Configs.BaseConfig.TuijianTemplates.Trim() != string.Empty)
                 { njRow = Configs.BaseConfig.TuijianTemplates; }
                 foreach (var item in n.novelLj)

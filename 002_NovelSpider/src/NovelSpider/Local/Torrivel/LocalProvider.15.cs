@@ -273,9 +273,7 @@ namespace NovelSpider.Local.Torrivel
                     // as "-50000000", which still parses. The epoch is shifted to local time using
                     // the current offset, not the offset at the target date.
                     DateTime dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                    // {$postdate} is filled from LastupDate, while {$lastupdate} below is filled
-                    // from PostDate.
-                    long ticks = long.Parse(novelInfo.LastupDate.ToString() + "0000000");
+                    long ticks = long.Parse(novelInfo.PostDate.ToString() + "0000000");
                     TimeSpan value = new TimeSpan(ticks);
                     DateTime dateTime2 = dateTime.Add(value);
                     string replacement = dateTime2.ToString((text3 == "") ? "yyyy-MM-dd HH:mm:ss" : text3);
@@ -296,7 +294,7 @@ namespace NovelSpider.Local.Torrivel
                         .Replace("%M", "")
                         .Replace("%p", "");
                     DateTime dateTime3 = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                    long ticks2 = long.Parse(novelInfo.PostDate.ToString() + "0000000");
+                    long ticks2 = long.Parse(novelInfo.LastupDate.ToString() + "0000000");
                     TimeSpan value = new TimeSpan(ticks2);
                     DateTime dateTime4 = dateTime3.Add(value);
                     string replacement2 = dateTime4.ToString((text5 == "") ? "yyyy-MM-dd HH:mm:ss" : text5);
@@ -310,10 +308,7 @@ namespace NovelSpider.Local.Torrivel
             // the output.
             if (chapterInfo.PutID > 0)
             {
-                // The pattern has no "$", but the replacement looks for "{$chaptertime|"; because
-                // of that mismatch, the formatted date is not written into the tag that the
-                // pattern matched.
-                MatchCollection matchCollection4 = new Regex("{chaptertime\\|([^{}]+)}").Matches(contents);
+                MatchCollection matchCollection4 = new Regex("{\\$chaptertime\\|([^{}]+)}").Matches(contents);
                 if (matchCollection4.Count > 0)
                 {
                     for (int m = 0; m < matchCollection4.Count; m++)

@@ -91,7 +91,7 @@ namespace NovelSpider.Local.Torrivel
                     {
                         text4 = Configs.BaseConfig.TuijianTemplates;
                     }
-                    text = str6 + text4.Replace("{#INCLUDE_URL}", Configs.BaseConfig.InternalLinkUrl.Replace("{#s_VID}", text3.ToString()).Replace("{#s_NID}", text3.Substring(0, Math.Min(3, text3.Length)).ToString()).Replace("{#es_vid}", str4.ToString()).Replace("{#s_CID}", System.Convert.ToInt32(int.Parse(str4) / 1000).ToString())).Replace("{#CHAPTER_NAME}", str5.ToString());
+                    text = str6 + text4.Replace("{#INCLUDE_URL}", Configs.BaseConfig.InternalLinkUrl.Replace("{$pinyin}", text3.ToString()).Replace("{$pinyinsan}", text3.Substring(0, Math.Min(3, text3.Length)).ToString()).Replace("{@noveldetailid}", str4.ToString()).Replace("{@nid}", System.Convert.ToInt32(int.Parse(str4) / 1000).ToString())).Replace("{#CHAPTER_NAME}", str5.ToString());
                 }
                 nextText = nextText.Replace("{#Template_Link}", text);
             }
@@ -207,7 +207,7 @@ namespace NovelSpider.Local.Torrivel
 
                 contents = ReplaceContents(contents, novelInfo_0, chapterInfo_0);
 
-                string text20 = Configs.BaseConfig.NumOrPinyinDir.Replace("{#s_CID}", (novelInfo_0.PutID / 1000).ToString()).Replace("{#es_vid}", novelInfo_0.PutID.ToString()).Replace("{#s_NID}", novelInfo_0.PinYinSan.ToString()).Replace("{#s_VID}", novelInfo_0.PinYin.ToString());
+                string text20 = Configs.BaseConfig.NumOrPinyinDir.Replace("{@nid}", (novelInfo_0.PutID / 1000).ToString()).Replace("{@noveldetailid}", novelInfo_0.PutID.ToString()).Replace("{$pinyinsan}", novelInfo_0.PinYinSan.ToString()).Replace("{$pinyin}", novelInfo_0.PinYin.ToString());
                 string text21 = text19 + "/" + text20;
                 if (!Directory.Exists(text21))
                 {
@@ -222,7 +222,7 @@ namespace NovelSpider.Local.Torrivel
             string text23 = ReplaceContents(strContents, novelInfo_0, chapterInfo_0);
             SpiderException.Debug("结束HTML缓存替换。");
             int s_CID3 = novelInfo_0.PutID / 1000;
-            string text24 = Config.HtmlDir + "/" + Configs.BaseConfig.NumOrPinyinDir.Replace("{#s_CID}", s_CID3.ToString()).Replace("{#es_vid}", novelInfo_0.PutID.ToString()).Replace("{#s_NID}", novelInfo_0.PinYinSan.ToString()).Replace("{#s_VID}", novelInfo_0.PinYin.ToString());
+            string text24 = Config.HtmlDir + "/" + Configs.BaseConfig.NumOrPinyinDir.Replace("{@nid}", s_CID3.ToString()).Replace("{@noveldetailid}", novelInfo_0.PutID.ToString()).Replace("{$pinyinsan}", novelInfo_0.PinYinSan.ToString()).Replace("{$pinyin}", novelInfo_0.PinYin.ToString());
             if (!Directory.Exists(text24))
             {
                 Directory.CreateDirectory(text24);

@@ -96,7 +96,7 @@ namespace NovelSpider.Local.Torrivel
                         string lj_novelId = lj.Split('^')[0];
                         string lj_chapterId = lj.Split('^')[1];
                         string lj_chapterName = lj.Split('^')[2];
-                        linktemp += (string.IsNullOrWhiteSpace(BaseConfig.TuijianTemplates) ? "<dt>[<a href='" + "{$siteurl}" + "/" + "{$html}" + "'>" + "{$chapterName}" + "</a>]</dt>" : BaseConfig.TuijianTemplates).Replace("{$html}", BaseConfig.InternalLinkUrl.Replace("{$novelId}", lj_novelId.ToString()).Replace("{$subNovelId}", lj_novelId.Substring(0, Math.Min(3, lj_novelId.Length)).ToString()).Replace("{$chapterId}", lj_chapterId.ToString()).Replace("{$fileDir}", Convert.ToInt32(int.Parse(lj_chapterId) / 1000).ToString()))
+                        linktemp += (string.IsNullOrWhiteSpace(BaseConfig.TuijianTemplates) ? "<dt>[<a href='" + Config.JieqiDefine[("JIEQI_URL")] + "/" + "{$html}" + "'>" + "{$chapterName}" + "</a>]</dt>" : BaseConfig.TuijianTemplates).Replace("{$html}", BaseConfig.InternalLinkUrl.Replace("{$pinyin}", lj_novelId.ToString()).Replace("{$pinyinsan}", lj_novelId.Substring(0, Math.Min(3, lj_novelId.Length)).ToString()).Replace("{@noveldetailid}", lj_chapterId.ToString()).Replace("{@nid}", Convert.ToInt32(int.Parse(lj_chapterId) / 1000).ToString()))
                             .Replace("{$chapterName}", lj_chapterName.ToString());
                     }
                     ContentsTemplets = ContentsTemplets.Replace("{$neareast}", linktemp);
@@ -223,7 +223,7 @@ namespace NovelSpider.Local.Torrivel
                 SpiderException.Debug("完成新版模板里面额外字段的替换");
                 //写文件
                 int Filename = novelInfo.PutID / 1000;
-                string Filepath = Config.HtmlDir + "/" + BaseConfig.NumOrPinyinDir.Replace("{$fileDir}", Filename.ToString()).Replace("{$chapterId}", novelInfo.PutID.ToString()).Replace("{$subNovelId}", novelInfo.PinYinSan.ToString()).Replace("{$novelId}", novelInfo.PinYin.ToString());
+                string Filepath = Config.HtmlDir + "/" + BaseConfig.NumOrPinyinDir.Replace("{@nid}", Filename.ToString()).Replace("{@noveldetailid}", novelInfo.PutID.ToString()).Replace("{$pinyinsan}", novelInfo.PinYinSan.ToString()).Replace("{$pinyin}", novelInfo.PinYin.ToString());
 
                 if (!Directory.Exists(Filepath))
                 {

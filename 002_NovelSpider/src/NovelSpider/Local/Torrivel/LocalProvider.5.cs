@@ -193,7 +193,7 @@ namespace NovelSpider.Local.Torrivel
                 .Replace(@"<br> ", @"<br>　　")
                 .Replace(@"<br> ", @"<br>　　")
                 .Replace(@"<br>　　", @"<br />　　"));
-            if (value.ToLower().IndexOf("") == 0)
+            if (value == "")
             {
                 SpiderException.EmptyTXT(novelInfo.Name, novelInfo.PutID,
                     chapterInfo.ChapterName, chapterInfo.PutID);
@@ -268,10 +268,10 @@ namespace NovelSpider.Local.Torrivel
 
             int VolumeNumEarned = novelInfo.PutID / 1000;
             string strVolumePackage = strWapHtmlDir+"/"+Configs.BaseConfig.NumOrPinyinDir
-                .Replace("[articlepack]", VolumeNumEarned.ToString())
-                .Replace("[articleid]", novelInfo.PutID.ToString())
-                .Replace("[articlesan]", novelInfo.PinYinSan.ToString())
-                .Replace("[articlepy]", novelInfo.PinYin.ToString());
+                .Replace("{@nid}", VolumeNumEarned.ToString())
+                .Replace("{@noveldetailid}", novelInfo.PutID.ToString())
+                .Replace("{$pinyinsan}", novelInfo.PinYinSan.ToString())
+                .Replace("{$pinyin}", novelInfo.PinYin.ToString());
 
 
             if (!Directory.Exists(strVolumePackage))
