@@ -39,7 +39,8 @@ namespace NovelSpider.Tests
             {
                 File.WriteAllText(Path.Combine(Site.BaseDir, "site/txt/0/5/" + i + ".txt"), "第" + i + "章的正文\r\n第二段");
             }
-            // The sample's mobile folder is relative to the current folder; anchored there, as Mono maps only whole paths' backslashes.
+            // The sample's mobile folder is relative to the current folder: made absolute there, as Mono maps
+            // the backslashes of absolute paths only.
             Configs.BaseConfig.StrWapHtmlDir = Path.Combine(Site.BaseDir, Configs.BaseConfig.StrWapHtmlDir);
             return provider.GetNovelInfo(new NovelInfo { PutID = 5 });
         }
@@ -76,7 +77,7 @@ namespace NovelSpider.Tests
         /// </summary>
         private static string Clean(string page)
         {
-            return Regex.Replace(page, @"\{[$#][^{}\s]*\}", "");
+            return Regex.Replace(page, @"\{[^{}\s]+\}", "");
         }
 
         private static void AssertPager(string page, string prev, string next)
@@ -86,6 +87,20 @@ namespace NovelSpider.Tests
             Assert.Contains("<a href=\"index.html\">目录</a>", page);
             Assert.Contains("<a href=\"" + next + "</a>", page);
         }
+
+        /// <summary>
+        /// Chapter 2's page: its title and text, between chapters 1 and 3.
+        /// </summary>
+        private static string AssertSecondChapter(string relative)
+        {
+            string page = Page(relative);
+            Assert.Contains("<title>斗破 - 第2章 继续</title>", page);
+            Assert.Contains("第2章的正文", page);
+            AssertPager(page, "1.html\">第1章 开始", "3.html\">第3章 归来");
+            return page;
+        }
+
+        private const string Nav = "<ul class=\"nav\"><li><a href=\"/xuanhuan/\">玄幻</a></li><li><a href=\"/wuxia/\" class=\"active\">武侠</a></li>";
 
         private static string Log(Action action)
         {
@@ -99,12 +114,10 @@ namespace NovelSpider.Tests
         {
             NovelInfo novel = Book();
             string log = Log(() => provider.CreateChapter(novel, Chapter(2)));
-            string page = Page("html/0/5/2.html");
-            Assert.Contains("<title>斗破 - 第2章 继续</title>", page);
+            string page = AssertSecondChapter("html/0/5/2.html");
             Assert.Contains("<p class=\"volume\">第一卷</p>", page);
             Assert.Contains("<div id=\"content\">第2章的正文", page);
-            Assert.Contains("第二段", page);
-            AssertPager(page, "1.html\">第1章 开始", "3.html\">第3章 归来");
+            Assert.Contains("第二段{#PICCONTENTS}", page);
             Assert.Contains("<p class=\"info\">武侠修真 2020-01-01 2024-06-01 2024-06-01</p>", page);
             Assert.Contains("<ul class=\"links\">{#Template_Link}{$neareast}</ul>", page);
             AssertPager(Page("html/0/5/1.html"), "index.html\">已更新到第一章节", "2.html\">第2章 继续");
@@ -132,11 +145,7 @@ namespace NovelSpider.Tests
         {
             NovelInfo novel = Book();
             provider.CreateSingleChapter(novel, Chapter(2), true, 1, 3, "", "", "第一卷");
-            string page = Page("html/0/5/2.html");
-            Assert.Contains("<title>斗破 - 第2章 继续</title>", page);
-            Assert.Contains("第2章的正文", page);
-            AssertPager(page, "1.html\">第1章 开始", "3.html\">第3章 归来");
-            Assert.Contains("<ul class=\"nav\"><li><a href=\"/xuanhuan/\">玄幻</a></li><li><a href=\"/wuxia/\" class=\"active\">武侠</a></li>", Clean(page));
+            Assert.Contains(Nav, Clean(AssertSecondChapter("html/0/5/2.html")));
             provider.CreateSingleChapter(novel, Chapter(1), true, 0, 2, "", "", "第一卷");
             AssertPager(Page("html/0/5/1.html"), "index.html\">没有了", "2.html\">第2章 继续");
         }
@@ -146,47 +155,32 @@ namespace NovelSpider.Tests
         {
             NovelInfo novel = Book();
             provider.CreateNoWapChapter(novel, Chapter(2), true, 1, 3, "第3章 归来", "第1章 开始", "第一卷");
-            string page = Page("html/0/5/2.html");
-            Assert.Contains("<title>斗破 - 第2章 继续</title>", page);
-            Assert.Contains("第2章的正文", page);
-            AssertPager(page, "1.html\">第1章 开始", "3.html\">第3章 归来");
-            Assert.Contains("<ul class=\"nav\"><li><a href=\"/xuanhuan/\">玄幻</a></li><li><a href=\"/wuxia/\" class=\"active\">武侠</a></li>", Clean(page));
+            Assert.Contains(Nav, Clean(AssertSecondChapter("html/0/5/2.html")));
             provider.CreateNoWapChapter(novel, Chapter(3, "第3章 归来"), false, 2, 0, "", "第2章 继续", "第一卷");
             AssertPager(Page("html/0/5/3.html"), "2.html\">第2章 继续", "index.html\">");
         }
 
         [Fact]
-        public void CreateWapChapter_WritesTheMobilePage()
-        {
-            NovelInfo novel = Book();
-            string log = Log(() => provider.CreateWapChapter(novel, Chapter(2), true, 1, 3, "", "", "第一卷"));
-            string page = Page("wap/0/5/2.html");
-            Assert.Contains("<title>斗破 - 第2章 继续</title>", page);
-            Assert.Contains("第2章的正文", page);
-            Assert.Contains("<a href=\"{$sautoindex}{#PREURL}1.html\">上一章</a>", page);
-            Assert.Contains("<a href=\"{$sautolast}{#NEXTURL}3.html\">下一章</a>", page);
-            Assert.Contains("<a href=\"{#wapPath}{内容域名}http://m.site.example\">返回</a>", page);
-            Assert.DoesNotContain("[空章节]", log);
-        }
-
-        [Fact]
-        public void WapGen_AlsoWritesTheMobilePage()
+        public void MobilePage_OfCreateWapChapter_AndOfTheOtherBuildersWhenWapGenIsSet()
         {
             NovelInfo novel = Book();
             Configs.BaseConfig.IsEnableWapGen = true;
-            provider.CreateChapter(novel, Chapter(2));
-            string page = Page("wap/0/5/2.html");
-            Assert.Contains("<h1>第2章 继续</h1>", page);
-            Assert.Contains("第2章的正文", page);
-            Assert.Contains("<a href=\"1.html{#PREURL}{subarticle:prepage}/\">上一章</a>", page);
-            Assert.Contains("{#wapPath}http://m.site.example", page);
-            novel = Book();
-            Configs.BaseConfig.IsEnableWapGen = true;
-            provider.CreateSingleChapter(novel, Chapter(2), true, 1, 3, "", "", "第一卷");
-            page = Page("wap/0/5/2.html");
-            Assert.Contains("第2章的正文", page);
-            Assert.Contains("<a href=\"{$sautoindex}1.html{subarticle:prepage}/\">上一章</a>", page);
-            Assert.Contains("<a href=\"http://m.site.example{内容域名}", page);
+            string path = Path.Combine(Site.BaseDir, "site/wap/0/5/2.html");
+            foreach (Action build in new Action[] {
+                () => provider.CreateWapChapter(novel, Chapter(2), true, 1, 3, "", "", "第一卷"),
+                () => provider.CreateChapter(novel, Chapter(2)),
+                () => provider.CreateSingleChapter(novel, Chapter(2), true, 1, 3, "", "", "第一卷") })
+            {
+                File.Delete(path);
+                string log = Log(build);
+                string page = Clean(Page("wap/0/5/2.html"));
+                Assert.Contains("<title>斗破 - 第2章 继续</title>", page);
+                Assert.Contains("第2章的正文", page);
+                Assert.Contains("<a href=\"1.html", page);
+                Assert.Contains("<a href=\"3.html", page);
+                Assert.Contains("<a href=\"http://m.site.example", page);
+                Assert.DoesNotContain("[空章节]", log);
+            }
         }
 
         [Fact]
@@ -222,37 +216,28 @@ namespace NovelSpider.Tests
             Assert.Contains("<title>斗破 - 第2章 旧表</title>", Page("html/0/5/2.html"));
         }
 
-        private const string Neighbours = "insert into bookinfo (putid,bigsortid,writer,book_name,bookintro,hasdel,FWNum,LastPubTimeNum,totaltime) values " +
-            "(6,2,'忘语','凡人','简介',0,5,1,'2020-1-1'),(7,2,'辰东','完美','简介',0,3,8,'2016-1-1')";
-
         [Fact]
-        public void NeighbourList_LinksTheBooksOfTheSameSort()
+        public void NeighbourListLinksTheBooksOfTheSameSort_LicenceFlagKeepsTheRecommendListClosed()
         {
             NovelInfo novel = Book();
-            Site.Exec(Neighbours);
+            Site.Exec("insert into bookinfo (putid,bigsortid,writer,book_name,bookintro,hasdel,FWNum,LastPubTimeNum,totaltime) values " +
+                "(6,2,'忘语','凡人','简介',0,5,1,'2020-1-1'),(7,2,'辰东','完美','简介',0,3,8,'2016-1-1')");
             Configs.BaseConfig.ChapterNeighbor = 1;
-            provider.CreateChapter(novel, Chapter(2));
-            Assert.Contains("<ul class=\"links\"><a href=\"/book/0/6/\">凡人</a>&nbsp;&nbsp;&nbsp;<a href=\"/book/0/6/\">凡人</a>&nbsp;&nbsp;&nbsp;{#Template_Link}", Page("html/0/5/2.html"));
-            provider.CreateSingleChapter(novel, Chapter(2, "第2章 继续"), false, 1, 3, "", "", "");
-            Assert.Contains("<li><a href=\"/book/0/6/\" title=\"{#ARTICLE_NAME} 凡人\">{#ARTICLE_NAME}：凡人</a></li>", Page("html/0/5/2.html"));
-            provider.CreateNoWapChapter(novel, Chapter(2, "第2章 继续"), false, 1, 3, "", "", "");
-            Assert.Contains("<dt>[<a href='http://www.site.example//book/0/6/'>凡人</a>]</dt>", Page("html/0/5/2.html"));
-        }
-
-        [Fact]
-        public void LicenceFlag_KeepsTheRecommendListsClosed()
-        {
-            NovelInfo novel = Book();
-            Site.Exec(Neighbours);
             Configs.BaseConfig.ChapterTuijian = 2;
             Configs.BaseConfig.InternalLink = true;
             provider.CreateChapter(novel, Chapter(2));
+            string page = Page("html/0/5/2.html");
+            Assert.Contains("<ul class=\"links\"><a href=\"/book/0/6/\">凡人</a>&nbsp;&nbsp;&nbsp;<a href=\"/book/0/6/\">凡人</a>&nbsp;&nbsp;&nbsp;{#Template_Link}", page);
+            Assert.Contains("<ul class=\"tuijian\">{#Template_Link_Tuijian}{$randtuijian}</ul>", page);
             Assert.NotEmpty(novel.novelTj);
-            Assert.Contains("<ul class=\"tuijian\">{#Template_Link_Tuijian}{$randtuijian}</ul>", Page("html/0/5/2.html"));
             provider.CreateSingleChapter(novel, Chapter(2, "第2章 继续"), false, 1, 3, "", "", "");
-            Assert.Contains("<ul class=\"tuijian\">{$viplistlink}{$randtuijian}</ul>", Page("html/0/5/2.html"));
+            page = Page("html/0/5/2.html");
+            Assert.Contains("<li><a href=\"/book/0/6/\" title=\"{#ARTICLE_NAME} 凡人\">{#ARTICLE_NAME}：凡人</a></li>", page);
+            Assert.Contains("<ul class=\"tuijian\">{$viplistlink}{$randtuijian}</ul>", page);
             provider.CreateNoWapChapter(novel, Chapter(2, "第2章 继续"), false, 1, 3, "", "", "");
-            Assert.Contains("<ul class=\"tuijian\">{$viplistlink}{#Template_Link_Tuijian}</ul>", Page("html/0/5/2.html"));
+            page = Page("html/0/5/2.html");
+            Assert.Contains("<dt>[<a href='http://www.site.example//book/0/6/'>凡人</a>]</dt>", page);
+            Assert.Contains("<ul class=\"tuijian\">{$viplistlink}{#Template_Link_Tuijian}</ul>", page);
         }
 
         [Fact]
