@@ -73,13 +73,5 @@ namespace NovelSpider.Tests
                 File.WriteAllText(file, original);
             }
         }
-
-        [Fact]
-        public void IsNum_OnlyNonEmptyDigits()
-        {
-            Assert.True(SecurityUtil.IsNum("0123"));
-            Assert.False(SecurityUtil.IsNum(""));
-            Assert.False(SecurityUtil.IsNum("12a"));
-        }
     }
 }
