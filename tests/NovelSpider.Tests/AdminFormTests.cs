@@ -115,13 +115,20 @@ namespace NovelSpider.Tests
             {
                 Directory.CreateDirectory(Path.Combine(Site.BaseDir, "site/html/0/1"));
                 File.WriteAllText(Path.Combine(Site.BaseDir, "site/html/0/1/3.html"), "old");
+                // A volume heading between chapters 2 and 3 by siteid: the neighbour lookups step over it.
+                Site.Exec("update chapter1 set siteid=siteid+1 where putid>2");
+                Site.Exec("insert into chapter1 (putid,novelid,siteid,chaptername,status) values (5,1,2,'第二卷',1)");
                 Select(form, 0, 1);
                 Assert.Equal(0, Click(form, "deleteChapterButton"));
                 Assert.Equal(0L, Convert.ToInt64(Site.Scalar("select count(*) from chapter1 where putid=3")));
                 Assert.Null(Site.File("site/txt/0/1/3.txt"));
                 Assert.Null(Site.File("site/html/0/1/3.html"));
-                Assert.Contains("第一章 陨落", WebUtility.HtmlDecode(Site.File("site/html/0/1/2.html")));
-                Assert.Contains("第三章 归来", WebUtility.HtmlDecode(Site.File("site/html/0/1/4.html")));
+                string previous = WebUtility.HtmlDecode(Site.File("site/html/0/1/2.html") ?? "");
+                string next = WebUtility.HtmlDecode(Site.File("site/html/0/1/4.html") ?? "");
+                Assert.Contains("第一章 陨落", previous);
+                Assert.Contains("第三章 归来", next);
+                Assert.Contains("<a href=\"4.html", previous);
+                Assert.Contains("<a href=\"2.html", next);
                 Assert.Equal(2, Get<ListBox>(form, "chapterList").Items.Count);
             }
         }
@@ -140,6 +147,8 @@ namespace NovelSpider.Tests
                 Assert.Equal(0L, Convert.ToInt64(Site.Scalar("select count(*) from novels where putid=1")));
                 Assert.False(Directory.Exists(Path.Combine(Site.BaseDir, "site/txt/0/1")));
                 Assert.False(Directory.Exists(Path.Combine(Site.BaseDir, "site/html/0/1")));
+                ListBox books = Get<ListBox>(form, "novelList");
+                Assert.Contains("凡人修仙传", Assert.Single(books.Items).ToString());
             }
         }
 

@@ -95,6 +95,8 @@ namespace NovelSpider.Tests
             Assert.Equal("第一段\r\n\u3000\u3000第二段", Site.File("site/txt/0/5/" + first.PutID + ".txt"));
             Assert.Equal("第2章 继续", Site.Scalar("select lastupdate from v9_books where bookid=5"));
             Assert.Equal(3, Site.Scalar("select chapters from v9_books where bookid=5"));
+            // Without a new volume row, the last row read before the insert (the first chapter) is the book's last chapter.
+            Assert.Equal(first.PutID + "|第1章 开始", Site.Scalar("select concat_ws('|',lastchapterid,lastchapter) from v9_books where bookid=5"));
         }
 
         [Fact]
@@ -152,6 +154,8 @@ namespace NovelSpider.Tests
             Assert.Equal("正文5", provider.GetChapterText(novel, false));
             novel.LastChapter.ChapterText = "\u3000\u3000第一段\r\n(本章完)第二段";
             Assert.Equal("&nbsp;&nbsp;第一段第二段", provider.GetChapterText(novel, true));
+            novel.LastChapter.ChapterText = "本人把那本旧账册翻完(本章完)本章未完，请点击下一页继续阅读。";
+            Assert.Equal("&nbsp;&nbsp;本人把那本旧账册翻完", provider.GetChapterText(novel, true));
             Assert.Equal("", provider.GetChapterInfo(5, 9).ChapterText ?? "");
         }
 
@@ -174,7 +178,9 @@ namespace NovelSpider.Tests
         public void DeleteChapter_RemovesRowFilesAndRebuildsLastChapter()
         {
             ILocalProvider provider = ChapterTable();
-            NovelInfo novel = new NovelInfo { PutID = 5, PinYin = "", PinYinSan = "" };
+            // The rows WriteChapter reads when it rewrites the neighbours.
+            Site.Exec("insert into jieqi_article_chapter (id,articleid,chapterorder,title,chaptersize) select putid,novelid,putid,chaptername,100 from chapter1 where status=0");
+            NovelInfo novel = new NovelInfo { PutID = 5, Name = "斗破", Author = "天蚕", PinYin = "", PinYinSan = "" };
             string page = Path.Combine(Site.BaseDir, "site/html/0/5/5.html");
             Directory.CreateDirectory(Path.GetDirectoryName(page));
             File.WriteAllText(page, "");
@@ -194,16 +200,23 @@ namespace NovelSpider.Tests
         {
             ILocalProvider provider = ChapterTable();
             Site.Exec("insert into articlerss (articleid) values (5)");
+            Site.Exec(Book);
             Directory.CreateDirectory(Path.Combine(Site.BaseDir, "site/html/0/5"));
             Directory.CreateDirectory(Path.Combine(Site.BaseDir, "site/image/0/5"));
             provider.DeteleNovel(5);
             Assert.Equal(0L, Site.Scalar("select count(*) from chapter1 where novelid=5"));
             Assert.Equal(0L, Site.Scalar("select count(*) from novels"));
             Assert.Equal(0L, Site.Scalar("select count(*) from articlerss"));
+            Assert.Equal(0L, Site.Scalar("select count(*) from s_article"));
             foreach (string dir in new[] { "html", "image", "txt" })
             {
                 Assert.False(Directory.Exists(Path.Combine(Site.BaseDir, "site/" + dir + "/0/5")), dir);
             }
+            // Below CmsVersion 1.8 the book is listed in jieqi_article_article.
+            Configs.BaseConfig.CmsVersion = "1.7";
+            Site.Exec(Book.Replace("s_article", "jieqi_article_article"));
+            provider.DeteleNovel(5);
+            Assert.Equal(0L, Site.Scalar("select count(*) from jieqi_article_article"));
         }
 
         [Fact]

@@ -40,7 +40,8 @@ namespace NovelSpider.Tests
             provider.UpdateNovel(new NovelInfo { Name = "凡人", Author = "忘语", PinYin = "fanren" }, false, false, false, false, false, false, false);
             Assert.Null(Push.Log());
 
-            provider.UpdateNovel(new NovelInfo { Name = "斗破", Author = "天蚕", PinYin = "doupo", LastChapter = new ChapterInfo { PutID = 12 } }, false, false, false, false, false, false, false);
+            // As GetNovelInfo returns a book when NumOrPinyin is num: an empty pinyin, which the sample push URL does not use.
+            provider.UpdateNovel(new NovelInfo { Name = "斗破", Author = "天蚕", PinYin = "", LastChapter = new ChapterInfo { PutID = 12 } }, false, false, false, false, false, false, false);
             Assert.Equal("1,0", Push.Log());
         }
 
@@ -83,6 +84,7 @@ namespace NovelSpider.Tests
         public void UpdateChapterOrder_MovesTheChapterAndReturnsTheOneAtTheNewPosition()
         {
             LocalProvider provider = Site.Fresh();
+            Site.Exec("INSERT INTO dxb_children_1 (id,sID,xh,sTitle) VALUES (10,'6',1,'别的书的第一章')");
             Push.Chapter(11, 1, "第一章");
             Push.Chapter(12, 2, "第二章");
             Assert.Equal(new[] { 11, 12 }, provider.UpdateChapterOrder(new NovelInfo { PutID = 5 }, 2, 1));

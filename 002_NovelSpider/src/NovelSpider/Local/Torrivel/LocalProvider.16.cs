@@ -74,14 +74,14 @@ namespace NovelSpider.Local.Torrivel
 		}
 
 		/// <summary>
-		/// Returns two values: [0] is the id of the row at position int_1, or 0 if none; [1] is the
-		/// id of this book's row at position int_0 before the move, or -1.
+		/// Returns two values: [0] is the id of this book's row at position int_1, or 0 if none; [1]
+		/// is the id of this book's row at position int_0 before the move, or -1.
 		/// </summary>
 		public int[] UpdateChapterOrder(NovelInfo novelInfo_0, int int_0, int int_1)
 		{
 			int[] array = new int[2];
 			string num = Math.Ceiling((double)(novelInfo_0.PutID / 10000f)).ToString();
-			string text = "SELECT [id] FROM [dxb_children_" + num + "] WHERE [xh]=" + int_1;
+			string text = "SELECT [id] FROM [dxb_children_" + num + "] WHERE [xh]=" + int_1 + " AND [sID]='" + novelInfo_0.PutID + "'";
 			MySqlDataReader mySqlDataReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text, null);
 			if (mySqlDataReader.Read())
 			{
@@ -234,8 +234,8 @@ namespace NovelSpider.Local.Torrivel
 				string bookId = novelInfo_0.PutID.ToString();
 				// Placeholders: {cid} is the latest chapter ID, {bid} the book ID, {page} the book
 				// ID divided by 1000 (25431 gives 25), {py} the pinyin and {py_h} its first three
-				// characters. A pinyin shorter than three characters throws here.
-				BaiduPush(strBaiduPushURL.Replace("{cid}", chapterId).Replace("{py}", pinYin.ToString()).Replace("{py_h}", pinYin.Substring(0, 3).ToString()).Replace("{bid}", bookId).Replace("{page}", Convert.ToInt32(int.Parse(bookId) / 1000).ToString()));
+				// characters (the whole pinyin when it is shorter).
+				BaiduPush(strBaiduPushURL.Replace("{cid}", chapterId).Replace("{py}", pinYin.ToString()).Replace("{py_h}", pinYin.Substring(0, Math.Min(3, pinYin.Length)).ToString()).Replace("{bid}", bookId).Replace("{page}", Convert.ToInt32(int.Parse(bookId) / 1000).ToString()));
 			}
 		}
 

@@ -108,9 +108,9 @@ namespace NovelSpider.Local.Torrivel
             float putIDTeemp = putID / 10000;
             string putIDTeempt = Math.Ceiling(putIDTeemp).ToString();
 
-            string fcSql = "select putid from chapter" + putIDTeempt + " where siteid<" + siteId + " and novelid=" + cId + " order by siteid desc limit 1";
-            // This is the previous chapter by siteid order. When no row matches, the result
-            // converts to 0, so firstCid stays 0.
+            string fcSql = "select putid from chapter" + putIDTeempt + " where siteid<" + siteId + " and novelid=" + cId + " and status<>1 order by siteid desc limit 1";
+            // This is the previous chapter by siteid order, volume headings (status 1) skipped.
+            // When no row matches, the result converts to 0, so firstCid stays 0.
             object fcObj = MySqlHelper.ExecuteScalar(MySqlHelper.ConnectionString, CommandType.Text, fcSql, null);
             if (fcObj != DBNull.Value)
             {
@@ -118,8 +118,8 @@ namespace NovelSpider.Local.Torrivel
             }
 
 
-            // This is the next chapter by siteid order, with the same fallback to 0.
-            string fCVnameSql = "select putid from chapter" + putIDTeempt + " where siteid>" + siteId + " and novelid=" + cId + " order by siteid asc limit 1";
+            // This is the next chapter by siteid order, with the same skip and fallback to 0.
+            string fCVnameSql = "select putid from chapter" + putIDTeempt + " where siteid>" + siteId + " and novelid=" + cId + " and status<>1 order by siteid asc limit 1";
             object fcVnameObj = MySqlHelper.ExecuteScalar(MySqlHelper.ConnectionString, CommandType.Text, fCVnameSql, null);
             if (fcVnameObj != DBNull.Value)
             {
@@ -128,6 +128,8 @@ namespace NovelSpider.Local.Torrivel
 
             string sqlOne = "delete from chapter" + putIDTeempt + " where putid=" + sId + "";
             MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, sqlOne, null);
+            // WriteChapter takes the neighbours' links from jieqi_article_chapter, so its row goes too.
+            MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, "delete from jieqi_article_chapter where articleid=@articleid and chapterorder=@chapterorder", new MySqlParameter("@articleid", cId), new MySqlParameter("@chapterorder", sId));
             int fsid = 0;
             int fVolumeId = 0;
             ChapterInfo fChapterInfo = null;
@@ -231,8 +233,8 @@ namespace NovelSpider.Local.Torrivel
         /// <param name="id">小说Id</param>
         public void DeteleNovel(int id)
         {
-            // Database rows are removed first, then the image, html and txt directories. Each
-            // directory is deleted recursively and only if it exists.
+            // Database rows are removed first, the listing row among them, then the image, html
+            // and txt directories. Each directory is deleted recursively and only if it exists.
             string sql = "delete from articlerss where articleid=" + id;
             MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, sql, null);
 
@@ -244,6 +246,10 @@ namespace NovelSpider.Local.Torrivel
 
             sql = "delete from novels where putid=" + id;
             MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, sql, null);
+
+            // The listing table that GetNovelInfo reads: s_article from CmsVersion 1.8 on.
+            sql = "delete from " + (double.Parse(BaseConfig.CmsVersion) >= 1.8 ? "s_article" : "jieqi_article_article") + " where articleid=@articleid";
+            MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, sql, new MySqlParameter("@articleid", id));
 
             SpiderException.Debug("删除图片目录");
             string imgPath = Config.ImageDir + @"\" + (id / 1000) + @"\" + (id);
@@ -390,12 +396,12 @@ namespace NovelSpider.Local.Torrivel
         {
             string text = string.Empty;
             // With on set, the text comes from LastChapter.ChapterText already in memory. It is
-            // stripped of line breaks and the patterns matched by the regex, passed through
+            // stripped of line breaks and the two page markers, passed through
             // FormatText.Typesetting, and then has its remaining full-width spaces turned into
             // &nbsp;.
             if (on)
             {
-                text = FormatText.Typesetting(Regex.Replace(novelInfo.LastChapter.ChapterText.Replace("\r\n", "").Replace("　　", ""), @"^[本章未完，请点击下一页继续阅读。]+|[(本章完)]+|\([^)]+\)", ""))
+                text = FormatText.Typesetting(Regex.Replace(novelInfo.LastChapter.ChapterText.Replace("\r\n", "").Replace("　　", ""), @"本章未完，请点击下一页继续阅读。|\(本章完\)", ""))
                        .Replace("　", "&nbsp;");
                 // Text longer than 300 characters that does not already begin with two full-width
                 // spaces gets them prepended as an indent.

@@ -62,15 +62,10 @@ namespace NovelSpider.Local.Torrivel
                 // Joins every existing chapter and volume name with a full-width space so
                 // CompareToChapter can check whether the current volume name is already present.
                 previousChapter = previousChapter + sdrDire["chaptername"].ToString().Trim() + "　";
-            }
-            previousChapter.TrimEnd('`');
-
-
-            if (sdrDire.Read())//有章节
-            {
                 chapterTreePrevious = sdrDire["chaptername"].ToString();//最后一章是上一章
                 chapterTreePreviousChapterID = Convert.ToInt32(sdrDire["chapterid"]);//最后一章ID是上一章
             }
+            previousChapter.TrimEnd('`');
             sdrDire.Close();
             #endregion
 
