@@ -1,3 +1,4 @@
+using System.Net;
 using Xunit;
 
 namespace NovelSpider.Tests
@@ -24,7 +25,9 @@ namespace NovelSpider.Tests
                 Assert.Contains(texts[i], Site.File("site/txt/0/1/" + ids[i] + ".txt"));
                 Assert.Contains(texts[i], Site.File("site/html/0/1/" + ids[i] + ".html"));
             }
-            Assert.NotNull(Site.File("site/html/0/1/index.html"));
+            string index = WebUtility.HtmlDecode(Site.File("site/html/0/1/index.html"));
+            Assert.Contains("<dt>第二卷 雾散</dt>\r\n<dd><a href=\"5.html\">第3章 天亮以后</a></dd>", index);
+            Assert.Contains("三声汽笛", Site.File("site/full/0/1.txt"));
             Assert.NotNull(Site.File("site/zip/0/1.zip"));
             Assert.StartsWith("海边小镇", (string)Site.Scalar("select sIntro from dxb_paper where id=1"));
         }
