@@ -129,7 +129,8 @@ namespace NovelSpider.Local.Torrivel
             string sqlOne = "delete from chapter" + putIDTeempt + " where putid=" + sId + "";
             MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, sqlOne, null);
             // WriteChapter takes the neighbours' links from jieqi_article_chapter, so its row goes too.
-            MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, "delete from jieqi_article_chapter where articleid=@articleid and chapterorder=@chapterorder", new MySqlParameter("@articleid", cId), new MySqlParameter("@chapterorder", sId));
+            string sqlTwo = "delete from jieqi_article_chapter where articleid=@articleid and chapterorder=@chapterorder";
+            MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, sqlTwo, new MySqlParameter("@articleid", cId), new MySqlParameter("@chapterorder", sId));
             int fsid = 0;
             int fVolumeId = 0;
             ChapterInfo fChapterInfo = null;
