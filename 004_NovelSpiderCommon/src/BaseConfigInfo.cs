@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 
 namespace NovelSpider.Config
@@ -10,6 +12,19 @@ namespace NovelSpider.Config
 	public class BaseConfigInfo
 	{
 		public string CmsVersion { get; set; }
+
+		/// <summary>
+		/// CmsVersion 开头的版本号：如 "3.4.3" 为 3.4，"1.8中文版" 为 1.8。
+		/// 不以数字开头的版本名（如 Torrivel52）只在 1.8 到 2.4 之间的分支里判断，按 1.8 算
+		/// </summary>
+		public double CmsVersionNumber
+		{
+			get
+			{
+				Match match = Regex.Match(CmsVersion, @"^\d+(\.\d+)?");
+				return match.Success ? double.Parse(match.Value, CultureInfo.InvariantCulture) : 1.8;
+			}
+		}
 
 		public string NumOrPinyin { get; set; }
 

@@ -29,8 +29,8 @@ namespace NovelSpider.Tests
         {
             provider = Site.Fresh();
             Site.Exec("insert into s_article (articleid,typeid,articlename,author,intro,lastchapter,crttime,postdate,lastupdate) values (5,2,'斗破','天蚕','简介','第3章 归来',3,1577880000,1717243200)");
-            // WriteChapter finds a chapter by its chapterorder and the neighbours by the row's id.
-            Site.Exec("insert into jieqi_article_chapter (id,articleid,chapterorder,title,chaptersize) values (1,5,1,'第1章 开始',600),(2,5,2,'第2章 继续',800),(3,5,3,'第3章 归来',1000)");
+            // WriteChapter finds a chapter and its neighbours by chapterorder, the chapter's id; the rows' own ids differ.
+            Site.Exec("insert into jieqi_article_chapter (id,articleid,chapterorder,title,chaptersize) values (11,5,1,'第1章 开始',600),(12,5,2,'第2章 继续',800),(13,5,3,'第3章 归来',1000)");
             Site.Exec("insert into ay_1_content (id,articleid,num,chaptername,chapterorder) values (1,5,1,'第1章 开始',1),(2,5,2,'第2章 继续',2),(3,5,3,'第3章 归来',3)");
             Site.Exec("insert into chapter_1 (chapterId,novelId,chapterName,chapterOrder) values (1,5,'第1章 开始',1),(2,5,'第2章 继续',2),(3,5,'第3章 归来',3)");
             Site.Exec("insert into chapter (id,articleid,volumeNum,chaptername,content) values (1,5,1,'第1章 开始','600'),(2,5,1,'第2章 继续','800'),(3,5,1,'第3章 归来','1000')");
@@ -113,6 +113,7 @@ namespace NovelSpider.Tests
         public void CreateChapter_WritesThePageAndRewritesItsNeighbours()
         {
             NovelInfo novel = Book();
+            NovelSpider.Local.Torrivel.Config.TempletsContent = NovelSpider.Local.Torrivel.Config.TempletsContent.Replace("</body>", "<p class=\"site\">{$siteurl}</p>\r\n</body>");
             string log = Log(() => provider.CreateChapter(novel, Chapter(2)));
             string page = AssertSecondChapter("html/0/5/2.html");
             Assert.Contains("<p class=\"volume\">第一卷</p>", page);
@@ -124,6 +125,14 @@ namespace NovelSpider.Tests
             AssertPager(Page("html/0/5/3.html"), "2.html\">第2章 继续", "index.html\">已更新到最新章节");
             Assert.DoesNotContain("[空章节]", log);
             Assert.False(Directory.Exists(Path.Combine(Site.BaseDir, "site/wap")));
+            Assert.Contains("<p class=\"site\">http://www.site.example</p>", page);
+            // A chapter with its text file but no row yet, and a version of three parts.
+            File.WriteAllText(Path.Combine(Site.BaseDir, "site/txt/0/5/4.txt"), "第4章的正文");
+            provider.CreateChapter(novel, Chapter(4, "第4章 新章"));
+            AssertPager(Page("html/0/5/4.html"), "3.html\">第3章 归来", "index.html\">已更新到最新章节");
+            Configs.BaseConfig.CmsVersion = "3.4.3";
+            provider.CreateChapter(novel, Chapter(2));
+            AssertSecondChapter("html/0/5/2.html");
         }
 
         [Fact]
@@ -158,6 +167,9 @@ namespace NovelSpider.Tests
             Assert.Contains(Nav, Clean(AssertSecondChapter("html/0/5/2.html")));
             provider.CreateNoWapChapter(novel, Chapter(3, "第3章 归来"), false, 2, 0, "", "第2章 继续", "第一卷");
             AssertPager(Page("html/0/5/3.html"), "2.html\">第2章 继续", "index.html\">");
+            // Without the lookup the chapter may have no name.
+            provider.CreateNoWapChapter(novel, Chapter(2), false, 1, 3, "", "第1章 开始", "第一卷");
+            Assert.Contains("第2章的正文", Page("html/0/5/2.html"));
         }
 
         [Fact]
@@ -212,6 +224,8 @@ namespace NovelSpider.Tests
             Assert.Contains("<title>斗破 - 第2章 继续</title>", Page("html/0/5/2.html"));
             provider.CreateSingleChapter(novel, Chapter(3), true, 2, 0, "", "", "");
             AssertPager(Page("html/0/5/3.html"), "2.html\">第2章 继续", "index.html\">没有了");
+            // An older install has no chapter_N tables.
+            Site.Exec("drop table chapter_1");
             provider.CreateNoWapChapter(novel, Chapter(2), true, 1, 3, "", "", "");
             Assert.Contains("<title>斗破 - 第2章 旧表</title>", Page("html/0/5/2.html"));
         }

@@ -97,6 +97,10 @@ namespace NovelSpider.Tests
             Assert.Equal(3, Site.Scalar("select chapters from v9_books where bookid=5"));
             // Without a new volume row, the last row read before the insert (the first chapter) is the book's last chapter.
             Assert.Equal(first.PutID + "|第1章 开始", Site.Scalar("select concat_ws('|',lastchapterid,lastchapter) from v9_books where bookid=5"));
+            // A version label that starts with its number takes that number's statements.
+            Configs.BaseConfig.CmsVersion = "1.8中文版";
+            provider.InsertChapter(Chapter("第二卷", "第3章 再起", "正文"), new TaskConfigInfo());
+            Assert.Equal(5L, Site.Scalar("select count(*) from v9_books_1 where bookid=5"));
         }
 
         [Fact]
@@ -120,6 +124,10 @@ namespace NovelSpider.Tests
             Assert.Equal("正文", Site.File("site/txt/0/5/" + chapter.PutID + ".txt"));
             Assert.Equal(chapter.PutID, Site.Scalar("select dccontentid from dc_books where bookid=5"));
             Assert.Equal("第一卷", Site.Scalar("select dcvolume from dc_books where bookid=5"));
+            // The named edition the statements check for among the versions from 1.8 below 2.4.
+            Configs.BaseConfig.CmsVersion = "Torrivel52";
+            chapter = provider.InsertChapterByOrder(Chapter("第一卷", "第2章 继续", "正文"), new TaskConfigInfo(), 13);
+            Assert.Equal(1, Site.Scalar("select switchable from dc_1 where dcid=@p0", chapter.PutID));
         }
 
         private static ILocalProvider ChapterTable()

@@ -26,6 +26,9 @@ namespace NovelSpider.Tests
             Assert.Equal(5, novel.PutID);
             Assert.Equal("天蚕|新简介|2|1|热血|1", Site.Scalar("SELECT CONCAT_WS('|',xAuthor,sIntro,tLarge,tState,sTags,iPics) FROM dxb_paper WHERE id=5"));
             Assert.True(File.Exists(Path.Combine(Site.BaseDir, "site/image/0/5/5.jpg")));
+            // No book of that title and author: nothing is saved or updated.
+            provider.UpdateNovel(new NovelInfo { Name = "无此书", Author = "天蚕", Cover = new Bitmap(4, 4) }, false, false, false, false, false, true, false);
+            Assert.False(Directory.Exists(Path.Combine(Site.BaseDir, "site/image/0/0")));
 
             provider.UpdateNovel(new NovelInfo { PutID = 5, Name = "斗破", ReviseChapter = "第二章 重逢", ReviseChapterID = 12 }, false, false, false, false, false, false, false);
             Assert.Equal("第二章 重逢", Site.Scalar("SELECT sTitle FROM dxb_children_1 WHERE id=12"));

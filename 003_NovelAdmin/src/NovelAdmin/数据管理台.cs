@@ -26,7 +26,7 @@ namespace NovelAdmin
 		{
 			// 设置已由 Configs.LoadConfigs() 读入
 			provider = new LocalProvider();
-			novelTable = double.Parse(Configs.BaseConfig.CmsVersion) >= 1.8 ? "s_article" : "jieqi_article_article";
+			novelTable = Configs.BaseConfig.CmsVersionNumber >= 1.8 ? "s_article" : "jieqi_article_article";
 
 			Text = "数据管理台";
 			ClientSize = new Size(760, 480);

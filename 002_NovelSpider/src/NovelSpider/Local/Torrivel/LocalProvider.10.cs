@@ -33,7 +33,7 @@ namespace NovelSpider.Local.Torrivel
             float dc = dcnum / 10000;
             string dd = Math.Ceiling(dc).ToString();
             string select = "SELECT dcchaptername,dcdid FROM dc_" + dd + " WHERE dcbookname = " + novelInfo.PutID + " AND dcordernum = " + order.ToString() + " ORDER BY dcaddtime DESC LIMIT 1";
-            MySqlDataReader myda = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, select);
+            using MySqlDataReader myda = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, select);
 
             // If no row is found, volumeName stays empty and volumedid stays 0, which forces a
             // volume row to be inserted below.
@@ -57,8 +57,8 @@ namespace NovelSpider.Local.Torrivel
                 string volume;
                 // Versions from 1.8 up to but not including 2.4 also write keepgoing and
                 // strongpush. Version 2.4 and later drops those columns.
-                if (double.Parse(Configs.BaseConfig.CmsVersion) >= 1.8
-                                && double.Parse(Configs.BaseConfig.CmsVersion) < 2.4)
+                if (Configs.BaseConfig.CmsVersionNumber >= 1.8
+                                && Configs.BaseConfig.CmsVersionNumber < 2.4)
                 {
                     if (Configs.BaseConfig.CmsVersion == "Torrivel52")
                     {
@@ -69,7 +69,7 @@ namespace NovelSpider.Local.Torrivel
                         volume = "INSERT INTO dc_" + vo + " (dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dctype,progress,downloadable,selecttext,keepgoing,strongpush) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@volumename,'" + Order + "',5,1,1,0,0,0)";
                     }
                 }
-                else if (double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4)
+                else if (Configs.BaseConfig.CmsVersionNumber >= 2.4)
                 {
                     volume = "INSERT INTO dc_" + vo + " (dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dctype,progress,switchable,downloadable,selecttext) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@volumename,'" + Order + "',5,1,1,1,0)";
                 }
@@ -91,8 +91,8 @@ namespace NovelSpider.Local.Torrivel
             SpiderException.Debug("向 [dc_] 表中插入记录");
             //插入正文信息
             string str;
-            if (double.Parse(Configs.BaseConfig.CmsVersion) >= 1.8
-                && double.Parse(Configs.BaseConfig.CmsVersion) < 2.4)
+            if (Configs.BaseConfig.CmsVersionNumber >= 1.8
+                && Configs.BaseConfig.CmsVersionNumber < 2.4)
             {
                 if (Configs.BaseConfig.CmsVersion == "Torrivel52")
                 {
@@ -105,7 +105,7 @@ namespace NovelSpider.Local.Torrivel
                     str = "INSERT INTO dc_" + dd + " (dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dcurl,dctype,progress,downloadable,selecttext,dcintro,keepgoing,strongpush) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,0,8,0,0)";
                 }
             }
-            else if (double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4)
+            else if (Configs.BaseConfig.CmsVersionNumber >= 2.4)
             {
                 str = "INSERT INTO dc_" + dd + " (dcbookname,dctitle,dcaddtime,dcuptime,dcchaptername,dcordernum,dcurl,dctype,progress,switchable,downloadable,selecttext,dcintro) VALUES('" + novelInfo.PutID + "',@name,'" + FormatText.GetNow() + "','" + FormatText.GetNow() + "',@chaptername,'" + Order + "','" + (novelInfo.LastChapter.ChapterText.Length * 2) + "',4,1,1,1,0,8)";
             }
@@ -165,15 +165,15 @@ namespace NovelSpider.Local.Torrivel
             }
             // An existing file is overwritten. The text is written in the system's default ANSI
             // code page, not UTF-8.
-            StreamWriter sw = new StreamWriter(txtfile + "/" + novelInfo.LastChapter.PutID + ".txt", false, Encoding.Default);
+            using StreamWriter sw = new StreamWriter(txtfile + "/" + novelInfo.LastChapter.PutID + ".txt", false, Encoding.Default);
             sw.Write(novelInfo.LastChapter.ChapterText);
             sw.Close();
 
             SpiderException.Debug("执行CMS更新SQL语句");
             //更新torrivel数据库小说最后更新信息
             string updatebooks;
-            if (double.Parse(Configs.BaseConfig.CmsVersion) >= 1.8
-                            && double.Parse(Configs.BaseConfig.CmsVersion) < 2.4)
+            if (Configs.BaseConfig.CmsVersionNumber >= 1.8
+                            && Configs.BaseConfig.CmsVersionNumber < 2.4)
             {
                 updatebooks =
                 "UPDATE " + Config.CmsTableName + "books SET " +
@@ -187,7 +187,7 @@ namespace NovelSpider.Local.Torrivel
                 "editdate='" + FormatText.GetNow() + "' " +
                 "where bookid=" + novelInfo.PutID;
             }
-            else if (double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4)
+            else if (Configs.BaseConfig.CmsVersionNumber >= 2.4)
             {
                 updatebooks =
                 "UPDATE " + Config.CmsTableName + "books SET " +

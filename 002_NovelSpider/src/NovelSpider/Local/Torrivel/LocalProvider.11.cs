@@ -49,9 +49,8 @@ namespace NovelSpider.Local.Torrivel
                 #region 保存拼音分类
                 string text;
                 // The insert depends on CmsVersion: below 1.8, at least 2.4, from 1.8 below 2.4,
-                // and one exact version string handled by the last branch. double.Parse throws if
-                // CmsVersion is not numeric, and it uses the current culture's decimal separator.
-                if (!(double.Parse(Configs.BaseConfig.CmsVersion) >= 1.8))
+                // and one exact version string handled by the last branch.
+                if (!(Configs.BaseConfig.CmsVersionNumber >= 1.8))
                 {
                     text = string.Concat(new string[]
                     {
@@ -62,7 +61,7 @@ namespace NovelSpider.Local.Torrivel
                         StringLookup.GetString(48840) + num.ToString() + StringLookup.GetString(48990) + SqlLiteral(novelInfo_0.Keyword) + StringLookup.GetString(51382)
                     });
                 }
-                else if (double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4)
+                else if (Configs.BaseConfig.CmsVersionNumber >= 2.4)
                 {
                     text = string.Concat(new string[]
                     {
@@ -130,7 +129,7 @@ namespace NovelSpider.Local.Torrivel
                 #region 保存拼音分类2
 
                 string text2;
-                if (!(double.Parse(Configs.BaseConfig.CmsVersion) >= 1.8))
+                if (!(Configs.BaseConfig.CmsVersionNumber >= 1.8))
                 {
                     // Unlike the other forms, the below-1.8 statement here writes only the name
                     // and its ToChineseSpell value, with no Convert4Hz2Py pinyin.
@@ -143,7 +142,7 @@ namespace NovelSpider.Local.Torrivel
                         StringLookup.GetString(48840) + num.ToString() + StringLookup.GetString(48990) + SqlLiteral(novelInfo_0.Keyword) + StringLookup.GetString(51382)
                     });
                 }
-                else if (double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4)
+                else if (Configs.BaseConfig.CmsVersionNumber >= 2.4)
                 {
                     text2 = string.Concat(new string[]
                     {

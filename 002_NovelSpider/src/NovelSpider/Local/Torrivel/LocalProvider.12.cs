@@ -108,9 +108,9 @@ namespace NovelSpider.Local.Torrivel
                     tmp = Configs.BaseConfig.TuijianTemplates;
                 }
 
+                Random rd1 = new Random();
                 for (int iLoop = 0; iLoop < ctj; iLoop++)
                 {
-                    Random rd1 = new Random();
                     int rdIndex = rd1.Next(barrPrevFirstHtml.Length);
                     string Str = barrPrevFirstHtml[rdIndex];
 
@@ -237,7 +237,7 @@ namespace NovelSpider.Local.Torrivel
             for (int i = 1; i < 6; i++)
             {
                 string[] Preview = v.Split(',');
-                img = img + @"<img src='" + v.Split(',')[random.Next(Preview.Length)];
+                img = img + @"<img src='" + v.Split(',')[random.Next(Preview.Length)] + @"' />";
             }
 
             return @"<div id='img'>" + img + @"</div>";

@@ -28,19 +28,19 @@ namespace NovelSpider.Local.Torrivel
             }
             SpiderException.Debug("发布静态章节TXT时间(静态txt存储文件夹是否有存在这个文件)");
             int PrevId = 0, NextId = 0;
-            string PrevTitle = "", NextTitle = "", ChapterContent, timeFormat = "";
+            string PrevTitle = "", NextTitle = "", ChapterContent, timeFormat = "", chapterSize = "0";
             int chapterId = 0;
             long NovelPutId = n.PutID; string dirName = NovelPutId.ToString();
             bool isWapGen = Configs.BaseConfig.IsEnableWapGen;
-            string sql = double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4 ? ("select id,title,chaptershowtitle,chaptersize,postdate,isvip from jieqi_article_chapter where articleid=" + dirName + " and chapterorder=" + c.PutID + " order by chapterid asc limit 1") : ("select id,title,chaptershowtitle,chaptersize,postdate from jieqi_article_chapter where articleid=" + dirName + " and chapterorder=" + c.PutID + " order by chapterid asc limit 1");
+            string sql = Configs.BaseConfig.CmsVersionNumber >= 2.4 ? ("select id,title,chaptershowtitle,chaptersize,postdate,isvip from jieqi_article_chapter where articleid=" + dirName + " and chapterorder=" + c.PutID + " order by chapterid asc limit 1") : ("select id,title,chaptershowtitle,chaptersize,postdate from jieqi_article_chapter where articleid=" + dirName + " and chapterorder=" + c.PutID + " order by chapterid asc limit 1");
             using (MySqlDataReader nextReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, sql, null))
             {
                 while (nextReader.Read())
                 {
                     c.ChapterName = nextReader["title"].ToString();
                     Convert.ToInt32(nextReader["id"]);
-                    nextReader["postdate"].ToString();
-                    timeFormat = double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4 ? nextReader["chaptersize"].ToString() : nextReader["chaptersize"].ToString();
+                    timeFormat = FormatText.GetTime(Convert.ToInt64(nextReader["postdate"])).ToString("yyyy-MM-dd HH:mm:ss");
+                    chapterSize = Configs.BaseConfig.CmsVersionNumber >= 2.4 ? nextReader["chaptersize"].ToString() : nextReader["chaptersize"].ToString();
                 }
             }
 
@@ -56,7 +56,7 @@ namespace NovelSpider.Local.Torrivel
             SpiderException.Debug("发布静态章节TXT检测内部缓存");
 
             //previd
-            sql = "select jieqi_article_chapter.id,title,chapterorder from jieqi_article_chapter  where articleid=" + dirName + " and jieqi_article_chapter.chapterorder<" + chapterId.ToString() + " and jieqi_article_chapter.id<>" + n.PutID.ToString() + " order by chapterorder desc limit 1";
+            sql = "select jieqi_article_chapter.id,title,chapterorder from jieqi_article_chapter  where articleid=" + dirName + " and jieqi_article_chapter.chapterorder<" + c.PutID.ToString() + " and jieqi_article_chapter.id<>" + chapterId.ToString() + " order by chapterorder desc limit 1";
             using (MySqlDataReader nextReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, sql, null))
             {
                 if (nextReader.Read())
@@ -73,7 +73,7 @@ namespace NovelSpider.Local.Torrivel
             SpiderException.Debug("读取上一章");
 
             //nextid
-            sql = "select jieqi_article_chapter.id,title,chapterorder from jieqi_article_chapter  where articleid=" + dirName + " and jieqi_article_chapter.chapterorder>" + chapterId.ToString() + " and jieqi_article_chapter.id<>" + n.PutID.ToString() + " order by chapterorder asc limit 1";
+            sql = "select jieqi_article_chapter.id,title,chapterorder from jieqi_article_chapter  where articleid=" + dirName + " and jieqi_article_chapter.chapterorder>" + c.PutID.ToString() + " and jieqi_article_chapter.id<>" + chapterId.ToString() + " order by chapterorder asc limit 1";
             using (MySqlDataReader nextReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, sql, null))
             {
                 if (nextReader.Read())
@@ -90,7 +90,7 @@ namespace NovelSpider.Local.Torrivel
             SpiderException.Debug("读取下一章");
 
             ChapterContent = Config.TempletsContent
-                            .Replace("{$siteurl}", "{$author}")
+                            .Replace("{$siteurl}", Config.JieqiDefine["url"].ToString())
                             .Replace("{$author}", n.Author)
                             .Replace("{$class}", n.Name)
                             .Replace("{$chapter}", c.ChapterName)
@@ -104,7 +104,7 @@ namespace NovelSpider.Local.Torrivel
                             .Replace("{$charset}", Config.JieqiDefine["jieqicharset"].ToString())
                             .Replace("{$host}", Config.JieqiDefine["htmldir"].ToString())
                             .Replace("{$volume}", c.VolumeName)
-                            .Replace("{$sautowords}", (Convert.ToInt32(timeFormat) / 2).ToString());
+                            .Replace("{$sautowords}", (Convert.ToInt32(chapterSize) / 2).ToString());
 
             if (Configs.BaseConfig.ChapterNeighbor != 0 && Config.TempletsContent.IndexOf("{$listlink}") > 0)
             {
@@ -152,10 +152,10 @@ namespace NovelSpider.Local.Torrivel
                 string njRow = "<a href=\"{url}\">{title}</a>&nbsp;&nbsp;&nbsp;";
                 if (Configs.BaseConfig.TuijianTemplates.Trim() != string.Empty)
                 { njRow = Configs.BaseConfig.TuijianTemplates; }
+                Random num = new Random();
                 for (int j = 0; j < length; j++)
                 {
-                    Random num = new Random();
-                    int nj = num.Next(numAll.Length - 1);
+                    int nj = num.Next(numAll.Length);
                     string item = numAll[nj];
                     string bkId = item.Split('^')[0];
                     string cId = item.Split('^')[1];

@@ -93,7 +93,7 @@ namespace NovelSpider.Local.Torrivel
                                    DialogResult.OK)
                         {
                             string strHobbySql = "ALTER TABLE `tb_innertags` ADD COLUMN `productId`  tinyint(1) NULL DEFAULT 3";
-                            MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, strHobbySql, null);
+                            MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, strHobbySql, null);
                         }
                     }
                 }

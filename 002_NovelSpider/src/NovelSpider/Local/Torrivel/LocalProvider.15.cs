@@ -150,8 +150,8 @@ namespace NovelSpider.Local.Torrivel
             }
             // Bracketed parts and ".txt" are removed before conversion, and the remaining brackets
             // and characters that are invalid in file names are stripped after it. A null
-            // ChapterName throws here, because Regex.Replace rejects null input.
-            string text = TextConversion.TextConverter.ConvertChineseNumerals(Regex.Replace(chapterInfo.ChapterName, "\\(.*?\\)|\\[.*?\\]|（.*?）|(.txt)", "")).Replace("?", "").Replace("[", "").Replace("]", "").Replace("【", "")
+            // ChapterName counts as empty.
+            string text = TextConversion.TextConverter.ConvertChineseNumerals(Regex.Replace(chapterInfo.ChapterName ?? "", "\\(.*?\\)|\\[.*?\\]|（.*?）|(.txt)", "")).Replace("?", "").Replace("[", "").Replace("]", "").Replace("【", "")
                 .Replace("】", "")
                 .Replace("(", "")
                 .Replace(")", "")
@@ -190,9 +190,7 @@ namespace NovelSpider.Local.Torrivel
             {
                 novelInfo.LagerSortID = 1;
             }
-            // double.Parse uses the current culture, so on a culture with a comma decimal
-            // separator "1.8" may not parse as expected; a value that is not numeric throws.
-            if (double.Parse(BaseConfig.CmsVersion) >= 1.8)
+            if (BaseConfig.CmsVersionNumber >= 1.8)
             {
                 contents = contents.Replace("{$articleurl}", Config.JieqiArticleConfigs["url_articleinfo"].ToString().Replace("{$articleid}", novelInfo.LagerSortID.ToString()).Replace("{$articlesiteid}", "0"));
                 contents = contents.Replace("{$toplistflag}", Config.JieqiArticleConfigs["htmlname_toplistname"].ToString().Replace("{$from}", novelInfo.PutID.ToString()));
@@ -243,7 +241,7 @@ namespace NovelSpider.Local.Torrivel
             // Integer division, so an odd size is rounded down: 1001 gives 500.
             contents = contents.Replace("{$size_simple}", Convert.ToString(novelInfo.Size / 2));
             contents = contents.Replace("{$size_word}", novelInfo.Size.ToString());
-            if (double.Parse(BaseConfig.CmsVersion) >= 1.8)
+            if (BaseConfig.CmsVersionNumber >= 1.8)
             {
                 contents = contents.Replace("{$smallsortid}", novelInfo.SmallSortID.ToString());
                 contents = contents.Replace("{$smallsortname}", WebUtility.HtmlEncode(novelInfo.SmallSort));

@@ -115,16 +115,15 @@ namespace NovelSpider.Local.Torrivel
 		{
 			string num = Math.Ceiling((double)(novelInfo_0.PutID / 10000f)).ToString();
 			// CMS versions below 1.8 link chapters by [sId]; later ones link them by
-			// [sTitle_english] and also record [End_Child]. CmsVersion must parse as a number or
-			// this throws.
-			string text = (double.Parse(BaseConfig.CmsVersion) < 1.8) ? ("SELECT p.[End_Paper],c.* FROM [dxb_paper] p,[dxb_children_" + num + "] c WHERE c.[sId]=p.[sId] AND c.[id]=p.[End_Paper] AND p.[sId]='" + novelInfo_0.PutID + "'") : ("SELECT p.[End_Paper],c.* FROM [dxb_paper] p,[dxb_children_" + num + "] c WHERE c.[sID]=p.[sTitle_english] AND c.[id]=p.[End_Paper] AND p.[sTitle_english]='" + novelInfo_0.PutID + "'");
+			// [sTitle_english] and also record [End_Child].
+			string text = (BaseConfig.CmsVersionNumber < 1.8) ? ("SELECT p.[End_Paper],c.* FROM [dxb_paper] p,[dxb_children_" + num + "] c WHERE c.[sId]=p.[sId] AND c.[id]=p.[End_Paper] AND p.[sId]='" + novelInfo_0.PutID + "'") : ("SELECT p.[End_Paper],c.* FROM [dxb_paper] p,[dxb_children_" + num + "] c WHERE c.[sID]=p.[sTitle_english] AND c.[id]=p.[End_Paper] AND p.[sTitle_english]='" + novelInfo_0.PutID + "'");
 			MySqlDataReader mySqlDataReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text, null);
 			MySqlParameter[] parameters = null;
 			// With no matching chapter, parameters stays null and text stays the SELECT, so the
 			// final call makes no update.
 			if (mySqlDataReader.Read())
 			{
-				text = ((double.Parse(BaseConfig.CmsVersion) < 1.8) ? ("UPDATE [dxb_paper] SET [TrueTime]=" + Common.FormatText.GetNow() + ",[sEnd_Paper]=@sEnd_Paper,[datetime]=@datetime,[End_Paper]=" + mySqlDataReader["id"] + " WHERE [id]=" + novelInfo_0.PutID) : ("UPDATE [dxb_paper] SET [TrueTime]=" + Common.FormatText.GetNow() + ",[sEnd_Paper]=@sEnd_Paper,[datetime]=@datetime,[End_Child]=" + mySqlDataReader["xh"] + ",[End_Paper]=" + mySqlDataReader["id"] + " WHERE [id]=" + novelInfo_0.PutID));
+				text = ((BaseConfig.CmsVersionNumber < 1.8) ? ("UPDATE [dxb_paper] SET [TrueTime]=" + Common.FormatText.GetNow() + ",[sEnd_Paper]=@sEnd_Paper,[datetime]=@datetime,[End_Paper]=" + mySqlDataReader["id"] + " WHERE [id]=" + novelInfo_0.PutID) : ("UPDATE [dxb_paper] SET [TrueTime]=" + Common.FormatText.GetNow() + ",[sEnd_Paper]=@sEnd_Paper,[datetime]=@datetime,[End_Child]=" + mySqlDataReader["xh"] + ",[End_Paper]=" + mySqlDataReader["id"] + " WHERE [id]=" + novelInfo_0.PutID));
 				parameters = new MySqlParameter[]
 				{
 					new MySqlParameter("@sEnd_Paper", mySqlDataReader["sTitle"]),
@@ -312,9 +311,8 @@ namespace NovelSpider.Local.Torrivel
 						int num2 = int.Parse(jObject["not_valid"].ToString());
 						if (!flag)
 						{
-							// "hh" is the 12-hour clock, so morning and evening times read alike.
 							// Only the date part is compared later.
-							string strSql3 = "INSERT INTO [push_success] (success,not_valid,date) VALUES (" + num + "," + num2 + ",'" + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + "')";
+							string strSql3 = "INSERT INTO [push_success] (success,not_valid,date) VALUES (" + num + "," + num2 + ",'" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "')";
 							Common.SQLiteHelper.ExecuteNonQuery(connStr, strSql3, null);
 						}
 						else
@@ -324,11 +322,11 @@ namespace NovelSpider.Local.Torrivel
 							{
 								// This UPDATE has no WHERE clause, so it rewrites every logged
 								// row.
-								strSql4 = "UPDATE [push_success] SET [not_valid]=" + num2 + ",date='" + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + "'";
+								strSql4 = "UPDATE [push_success] SET [not_valid]=" + num2 + ",date='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "'";
 							}
 							else
 							{
-								strSql4 = "INSERT INTO [push_success] (success,not_valid,date) VALUES (0," + num2 + ",'" + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + "')";
+								strSql4 = "INSERT INTO [push_success] (success,not_valid,date) VALUES (0," + num2 + ",'" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "')";
 							}
 							Common.SQLiteHelper.ExecuteNonQuery(connStr, strSql4, null);
 						}
@@ -387,7 +385,7 @@ namespace NovelSpider.Local.Torrivel
 							text = "SELECT [id],[sid],[sTags] FROM [dxb_paper] WHERE [iXieJing]!=1  AND [PageView2]!=0  ORDER BY [PageView2] DESC LIMIT " + intBaiduPushNum;
 							break;
 						case "月人气":
-							text = "SELECT [id],[sid],[sTags] FROM [dxb_paper] WHERE [iXieJing]!=1  AND [PageView1]!=0  ORDER BY [PageView] DESC LIMIT " + intBaiduPushNum;
+							text = "SELECT [id],[sid],[sTags] FROM [dxb_paper] WHERE [iXieJing]!=1  AND [PageView1]!=0  ORDER BY [PageView1] DESC LIMIT " + intBaiduPushNum;
 							break;
 						}
 					}

@@ -23,14 +23,14 @@ namespace NovelSpider.Local.Torrivel
                 float num = (float)novelInfo_0.PutID;
                 float num2 = num / 10000f;
                 string s_NID2 = Math.Ceiling(num2).ToString();
-                string str = (double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4) ? ("SELECT articleid, id, num, chaptername, chapterorder, vipchapter FROM ay_" + s_NID2 + "_content WHERE id = " + (chapterInfo_0.PutID).ToString() + " LIMIT 1;") : ("SELECT articleid, id, chaptername, chapterorder, vipchapter FROM ay_" + s_NID2 + "_content WHERE id = " + (chapterInfo_0.PutID).ToString() + " LIMIT 1;");
+                string str = (Configs.BaseConfig.CmsVersionNumber >= 2.4) ? ("SELECT articleid, id, num, chaptername, chapterorder, vipchapter FROM ay_" + s_NID2 + "_content WHERE id = " + (chapterInfo_0.PutID).ToString() + " LIMIT 1;") : ("SELECT articleid, id, chaptername, chapterorder, vipchapter FROM ay_" + s_NID2 + "_content WHERE id = " + (chapterInfo_0.PutID).ToString() + " LIMIT 1;");
                 MySqlDataReader mySqlDataReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, str, null);
                 if (mySqlDataReader.Read())
                 {
                     chapterInfo_0.ChapterName = mySqlDataReader["chaptername"].ToString();
                     Convert.ToInt32(mySqlDataReader["chapterorder"]);
                     mySqlDataReader["vipchapter"].ToString();
-                    s_Ci = ((double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4) ? mySqlDataReader["num"].ToString() : mySqlDataReader["ChapterOrder"].ToString());
+                    s_Ci = ((Configs.BaseConfig.CmsVersionNumber >= 2.4) ? mySqlDataReader["num"].ToString() : mySqlDataReader["ChapterOrder"].ToString());
                 }
                 mySqlDataReader.Close();
                 SpiderException.Debug("前章:\u3000");
@@ -112,9 +112,10 @@ namespace NovelSpider.Local.Torrivel
                 {
                     num7 = novelInfo_0.novelTj.Length;
                 }
+                Random random = new Random();
                 for (int j = 0; j < num7; j++)
                 {
-                    int num8 = new Random().Next(array2.Length - 1);
+                    int num8 = random.Next(array2.Length);
                     string text6 = array2[num8];
                     string text7 = text6.Split('^')[0];
                     string str7 = text6.Split('^')[1];
@@ -149,7 +150,7 @@ namespace NovelSpider.Local.Torrivel
             text9 = text9.Replace("{#寒梅技术网上一页占位符}", s_Prev_Url_ES_VID);
             text9 = text9.Replace("{#寒梅技术网下一页占位符}", s_Next_Url_ES_VID);
             text9 = text9.Replace("{#LAGER_SORT_LINK}", CreateNav(novelInfo_0.LagerSortID));
-            text9 = ((!(Config.JieqiArticleConfigs["link"].ToString() == "")) ? text9.Replace("{#SITE_NAME}", Config.JieqiArticleConfigs["link"].ToString()) : text9.Replace("{#SITE_NAME}", Config.JieqiDefine["lastupdate"].ToString() + "书友收藏夹"));
+            text9 = ((!(Config.JieqiArticleConfigs["link"].ToString() == "")) ? text9.Replace("{#SITE_NAME}", Config.JieqiArticleConfigs["link"].ToString()) : text9.Replace("{#SITE_NAME}", Config.JieqiDefine["sitename"].ToString() + "书友收藏夹"));
             SpiderException.Debug("结束HTML");
             string strPicContents;
             if (Configs.BaseConfig.TextMarkOfHtml)
@@ -175,7 +176,7 @@ namespace NovelSpider.Local.Torrivel
                 strPicContents = strPicContents.Replace("&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;", "\u3000\u3000");
                 text15 = text15.Replace("<p>", "");
             }
-            string text16 = FormatText.Badwords(strPicContents.Replace("<br />", "").Replace("\r", "\n").Replace("\r", "\n").Replace("\r", "\n").Replace("\n", "\n\u3000\u3000"));
+            string text16 = FormatText.Badwords(strPicContents.Replace("<br />", "").Replace("\r\n", "\n").Replace("\r", "\n").Replace("\r", "\n").Replace("\n", "\n\u3000\u3000"));
             if (text16.ToLower().IndexOf("该章节为空章，小说目录显示存在章节，但访问时显示该章节不存在！".ToLower()) == 0)
             {
                 SpiderException.EmptyTXT(novelInfo_0.Name, novelInfo_0.PutID, chapterInfo_0.ChapterName, chapterInfo_0.PutID);

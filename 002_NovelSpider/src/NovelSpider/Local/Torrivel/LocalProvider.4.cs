@@ -29,21 +29,21 @@ namespace NovelSpider.Local.Torrivel
                 float chapterNum = novelInfo.PutID;
                 float firstChapter = chapterNum / 10000f;
                 string firstSumStr = Math.Ceiling(firstChapter).ToString();//计算在哪张小说目录表里面(编号大于0)
-                string sql = double.Parse(BaseConfig.CmsVersion) >= 2.4 ? "SELECT * FROM chapter_" + firstSumStr + " where chapterId = " + chapterInfo.PutID + " limit 0, 1;" : "SELECT * FROM chapter" + firstSumStr + " where chapterId = " + chapterInfo.PutID + " limit 0, 1;";
+                string sql = BaseConfig.CmsVersionNumber >= 2.4 ? "SELECT * FROM chapter_" + firstSumStr + " where chapterId = " + chapterInfo.PutID + " limit 0, 1;" : "SELECT * FROM chapter" + firstSumStr + " where chapterId = " + chapterInfo.PutID + " limit 0, 1;";
                 MySqlDataReader readerSumChapter = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, sql, null);
                 if (readerSumChapter.Read())
                 {
                     chapterInfo.ChapterName = readerSumChapter["chapterName"].ToString();
                     int prechapterid = Convert.ToInt32(readerSumChapter["chapterId"]);
                     string aidss = readerSumChapter["novelId"].ToString();
-                    preCcPageTitle = double.Parse(BaseConfig.CmsVersion) >= 2.4 ? readerSumChapter["chapterOrder"].ToString() : readerSumChapter["chapterorder"].ToString();
+                    preCcPageTitle = BaseConfig.CmsVersionNumber >= 2.4 ? readerSumChapter["chapterOrder"].ToString() : readerSumChapter["chapterorder"].ToString();
                 }
                 readerSumChapter.Close();
                 SpiderException.Debug("查询上一章开始");
 
                 float nextChapter = chapterNum / 10000f;
                 string nextSumStr = Math.Ceiling(nextChapter).ToString();//计算在哪张小说目录表里面
-                sql = "SELECT * FROM chapter_" + nextSumStr + " where chapterId > " + chapterInfo.PutID + " and novelId = " + novelInfo.PutID + " limit 0, 1;";
+                sql = "SELECT * FROM chapter" + (BaseConfig.CmsVersionNumber >= 2.4 ? "_" : "") + nextSumStr + " where chapterId > " + chapterInfo.PutID + " and novelId = " + novelInfo.PutID + " limit 0, 1;";
                 MySqlDataReader readerNextIDChapter = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, sql, null);
                 if (readerNextIDChapter.Read())
                 {
@@ -61,7 +61,7 @@ namespace NovelSpider.Local.Torrivel
 
                 float ChapterSize = chapterNum / 10000f;
                 string ChapterFilename = Math.Ceiling(ChapterSize).ToString();//计算在哪张小说目录表里面(编号大于0)
-                sql = "SELECT * FROM chapter_" + ChapterFilename + " where chapterId >= " + chapterInfo.PutID + " and novelId = " + novelInfo.PutID + " limit 1, 1;";
+                sql = "SELECT * FROM chapter" + (BaseConfig.CmsVersionNumber >= 2.4 ? "_" : "") + ChapterFilename + " where chapterId >= " + chapterInfo.PutID + " and novelId = " + novelInfo.PutID + " limit 1, 1;";
                 MySqlDataReader readerChapterSum = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, sql, null);
                 if (readerChapterSum.Read())
                 {
@@ -119,9 +119,10 @@ namespace NovelSpider.Local.Torrivel
                     {
                         maxV = novelInfo.novelTj.Length;
                     }
+                    Random random = new Random();
                     for (int i = 0; i < maxV; i++)
                     {
-                        int the = new Random().Next(tj.Length - 1);
+                        int the = random.Next(tj.Length);
                         string lj = tj[the];
                         string lj_novelId = lj.Split('^')[0];
                         string lj_chapterId = lj.Split('^')[1];

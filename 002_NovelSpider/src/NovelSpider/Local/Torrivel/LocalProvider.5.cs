@@ -28,7 +28,7 @@ namespace NovelSpider.Local.Torrivel
             if (pre_next)
             {
                 string strPreVolumeNum = Math.Ceiling(Convert.ToDouble(novelInfo.PutID / 10000f)).ToString();
-                string strPreQuery = double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4
+                string strPreQuery = Configs.BaseConfig.CmsVersionNumber >= 2.4
                     ? "SELECT * FROM chapter where volumeNum =" + strPreVolumeNum + "  and id =" + chapterInfo.PutID.ToString() + ""
                     : "SELECT * FROM chapter where volumeNum =" + strPreVolumeNum + "  and id =" + chapterInfo.PutID.ToString() + "";
                 using (MySqlDataReader reader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, System.Data.CommandType.Text, strPreQuery, null))
@@ -38,7 +38,7 @@ namespace NovelSpider.Local.Torrivel
                         chapterInfo.ChapterName = reader["chaptername"].ToString() ;
                         int PreCid = Convert.ToInt32(reader["id"]);
                         string PreX = reader["display"].ToString();
-                        dbtime = double.Parse(Configs.BaseConfig.CmsVersion) >= 2.4 ? reader["content"].ToString() : reader["content"].ToString();
+                        dbtime = Configs.BaseConfig.CmsVersionNumber >= 2.4 ? reader["content"].ToString() : reader["content"].ToString();
                     }
                     reader.Close();
                 }

@@ -164,11 +164,10 @@ namespace NovelSpider.Local.Torrivel
             if (fChapterInfo != null)
             {
                 // The size column depends on CmsVersion. Below 1.8 it is size, from 1.8 up to 2.4
-                // it is words, and from 2.4 on it is allsize. double.Parse uses the current
-                // culture, so a version like "2.4" depends on the decimal separator in use.
-                string usql = !(double.Parse(BaseConfig.CmsVersion) >= 1.8)
+                // it is words, and from 2.4 on it is allsize.
+                string usql = !(BaseConfig.CmsVersionNumber >= 1.8)
                     ? "update novels set lastvolumeid=" + fVolumeId + ",lastvolume=@volumename,lastchapterid=" + fChapterInfo.PutID + ",lastchapter=@chaptername,chapters=" + fsid + ",size=" + novelInfo.Size + " where putid=" + cId + ""
-                    : double.Parse(BaseConfig.CmsVersion) >= 2.4
+                    : BaseConfig.CmsVersionNumber >= 2.4
                         ? "update novels set lastvolumeid=" + fVolumeId + ",lastvolume=@volumename,lastchapterid=" + fChapterInfo.PutID + ",lastchapter=@chaptername,chapters=" + fsid + ",allsize=" + novelInfo.Size + " where putid=" + cId + ""
                         : "update novels set lastvolumeid=" + fVolumeId + ",lastvolume=@volumename,lastchapterid=" + fChapterInfo.PutID + ",lastchapter=@chaptername,chapters=" + fsid + ",words=" + novelInfo.Size + " where putid=" + cId + "";
                 // Names are passed as parameters because chapter and volume titles can contain
@@ -184,9 +183,9 @@ namespace NovelSpider.Local.Torrivel
                 // last-chapter fields are reset to zero and empty values.
                 string atomSql = "delete from chapter" + putIDTe + " where novelid=" + cId + "";
                 MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, atomSql, null);
-                string resetSql = !(double.Parse(BaseConfig.CmsVersion) >= 1.8)
+                string resetSql = !(BaseConfig.CmsVersionNumber >= 1.8)
                     ? "update novels set lastvolumeid=0,lastvolume='',lastchapterid=0,lastchapter='',chapters=0,size=" + novelInfo.Size + " where putid=" + cId + ""
-                    : double.Parse(BaseConfig.CmsVersion) >= 2.4
+                    : BaseConfig.CmsVersionNumber >= 2.4
                         ? "update novels set lastvolumeid=0,lastvolume='',lastchapterid=0,lastchapter='',chapters=0,allsize=" + novelInfo.Size + " where putid=" + cId + ""
                         : "update novels set lastvolumeid=0,lastvolume='',lastchapterid=0,lastchapter='',chapters=0,words=" + novelInfo.Size + " where putid=" + cId + "";
                 MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, resetSql, null);
@@ -249,7 +248,7 @@ namespace NovelSpider.Local.Torrivel
             MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, sql, null);
 
             // The listing table that GetNovelInfo reads: s_article from CmsVersion 1.8 on.
-            sql = "delete from " + (double.Parse(BaseConfig.CmsVersion) >= 1.8 ? "s_article" : "jieqi_article_article") + " where articleid=@articleid";
+            sql = "delete from " + (BaseConfig.CmsVersionNumber >= 1.8 ? "s_article" : "jieqi_article_article") + " where articleid=@articleid";
             MySqlHelper.ExecuteNonQuery(MySqlHelper.ConnectionString, CommandType.Text, sql, new MySqlParameter("@articleid", id));
 
             SpiderException.Debug("删除图片目录");
@@ -373,7 +372,7 @@ namespace NovelSpider.Local.Torrivel
                 ChapterInfo chapterInfo = new ChapterInfo
                 {
                     PutID = Convert.ToInt32(dr["putid"]),
-                    Size = double.Parse(BaseConfig.CmsVersion) >= 2.4 ? Convert.ToInt32(dr["chapterallsize"]) : Convert.ToInt32(dr["size"]),
+                    Size = BaseConfig.CmsVersionNumber >= 2.4 ? Convert.ToInt32(dr["chapterallsize"]) : Convert.ToInt32(dr["size"]),
                     ItemIndex = Convert.ToInt32(dr["siteid"]),
                     Name = dr["url"].ToString(),
                     VolumeName = name,

@@ -26,8 +26,8 @@ namespace NovelSpider.Local.Torrivel
             string text2 = "select bigsortid,putid,writer,book_name from bookinfo where bigsortid=" + novelInfo.LagerSortID.ToString() + " and putid<>" + novelInfo.PutID + " and hasdel=0 and totaltime>'2017-1-1' order by LastPubTimeNum desc limit 0," + intLinjuNum;
             // Both readers are opened before either is read, so two result sets stay open on their
             // connections at the same time.
-            MySqlDataReader mySqlDataReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text);
-            MySqlDataReader mySqlDataReader2 = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text2);
+            using MySqlDataReader mySqlDataReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text);
+            using MySqlDataReader mySqlDataReader2 = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text2);
             while (mySqlDataReader.Read())
             {
                 string item = "";
@@ -172,7 +172,7 @@ namespace NovelSpider.Local.Torrivel
                         break;
                 }
             }
-            MySqlDataReader mySqlDataReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text);
+            using MySqlDataReader mySqlDataReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text);
             ArrayList arrayList = new ArrayList();
             while (mySqlDataReader.Read())
             {
@@ -204,7 +204,7 @@ namespace NovelSpider.Local.Torrivel
             float num2 = num / 10000f;
             string tableNum = Math.Ceiling((double)num2).ToString();
             string text2 = "select putid,chapid,chapname,totaltime from chapter" + tableNum + " where putid=" + int_0.ToString() + " order by chapid asc";
-            MySqlDataReader mySqlDataReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text2);
+            using MySqlDataReader mySqlDataReader = MySqlHelper.ExecuteReader(MySqlHelper.ConnectionString, CommandType.Text, text2);
             while (mySqlDataReader.Read())
             {
                 // Only rows whose chapid is exactly 1 are kept, so at most one entry per matching

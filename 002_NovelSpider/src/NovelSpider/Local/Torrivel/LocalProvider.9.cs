@@ -94,9 +94,9 @@ namespace NovelSpider.Local.Torrivel
                 // The column set depends on CmsVersion. Versions below 1.8 and the "1.8中文版"
                 // variant have no extra column, other versions below 2.4 add attribute = 0, and
                 // 2.4 and above add an empty strchapterid.
-                if (double.Parse(Configs.BaseConfig.CmsVersion) >= 1.8)
+                if (Configs.BaseConfig.CmsVersionNumber >= 1.8)
                 {
-                    if (double.Parse(Configs.BaseConfig.CmsVersion) < 2.4)
+                    if (Configs.BaseConfig.CmsVersionNumber < 2.4)
                     {
                         if (Configs.BaseConfig.CmsVersion == "1.8中文版")
                         {
@@ -146,9 +146,9 @@ namespace NovelSpider.Local.Torrivel
             };
 
             string strInsertChapterPartSql;
-            if (double.Parse(Configs.BaseConfig.CmsVersion) >= 1.8)
+            if (Configs.BaseConfig.CmsVersionNumber >= 1.8)
             {
-                if (double.Parse(Configs.BaseConfig.CmsVersion) < 2.4)
+                if (Configs.BaseConfig.CmsVersionNumber < 2.4)
                 {
                     if (Configs.BaseConfig.CmsVersion == "1.8中文版")
                     {
@@ -260,9 +260,9 @@ namespace NovelSpider.Local.Torrivel
             };
 
             string strUpdateNovelSql;
-            if (double.Parse(Configs.BaseConfig.CmsVersion) >= 1.8)
+            if (Configs.BaseConfig.CmsVersionNumber >= 1.8)
             {
-                if (double.Parse(Configs.BaseConfig.CmsVersion) < 2.4)
+                if (Configs.BaseConfig.CmsVersionNumber < 2.4)
                 {
                     // chapters is set to the new row's listorder, and versions from 1.8 up to
                     // below 2.4 also reset booktype and lastvisit.
